@@ -1,0 +1,19 @@
+namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody
+{
+    /// <summary>
+    /// No explicit numbers: order alone sets each value, starting with Neutral at zero.
+    /// </summary>
+    public enum AvatarExpressions
+    {
+        Neutral,
+        Angry,
+        Confused,
+        Happy,
+        Laughing,
+        Sad,
+        Shocked,
+        Sleeping,
+        Yawning,
+        RaisedEyebrow
+    }
+}

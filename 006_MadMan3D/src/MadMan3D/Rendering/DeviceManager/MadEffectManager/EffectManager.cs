@@ -1,0 +1,83 @@
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Base3DWrappers;
+using MadMan3D.Definitions;
+using MadMan3D.Definitions.MadMesh;
+using MadMan3D.Definitions.MadShaders;
+
+namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
+{
+    /// <summary>
+    /// Effects share one EffectPool, so shared parameters set on one effect are seen by the others.
+    /// </summary>
+    internal class EffectManager : Mad3DCollection
+    {
+        private EffectPool StandardEffectPool = new EffectPool();
+
+        public EffectManager(string dir) : base(dir)
+        {
+            FileExtension = "bin";
+            // With this off, DisposalCheck never frees effects, even at a reference count of zero.
+            DisposeRefZero = false; // All Effects are loaded at start up unload all is the only unloading
+        }
+
+        public MadEffect this[int index]
+        {
+            get 
+            {
+                return ((MadEffect)(base.GetObject(index)));
+            }
+        }
+
+
+
+
+        public int LoadEffect(StandardShaders Shader)
+        {
+            string StandardShaderDirectory = Path.Combine(BinaryContentLoader.RootDirectory, @"XBoxEffects");
+            string StandardShaderFile = Path.Combine(StandardShaderDirectory, Shader.ToString());
+            return LoadEffect(Shader.ToString(), StandardShaderFile + ".bin");
+        }
+
+
+        /// <summary>
+        /// The clone is built on the current device and needs a name starting with ClonedObject if
+        /// the source name is already registered; the Shader argument is not used.
+        /// </summary>
+        public int CloneEffect(StandardShaders Shader, int Clone, string Name)
+        {
+        		MadEffect ClonedEffect = new MadEffect(Name, this[Clone].Effect.Clone(_device));
+        		return InsertObject(ClonedEffect);
+        }
+
+
+        public int LoadEffect(string name, string effect_file)
+        {
+            if (_device == null)
+                throw new DeviceLostException();
+            
+            string TechniqueName = null;
+            BinaryReader reader = BinaryContentLoader.LoadContent(effect_file);
+            // File layout: a flag, an optional technique name when the flag is true, an Int32
+            // length, then that many bytes of compiled effect.
+            if (reader.ReadBoolean() == true)
+            {
+            		TechniqueName = reader.ReadString();
+            }
+            
+            int length = reader.ReadInt32();
+            byte[] buffer = reader.ReadBytes(length);
+            reader.Close();
+            Effect effect = new Effect(_device, buffer, CompilerOptions.None, StandardEffectPool);
+            // Without a stored technique the effect keeps its default current technique.
+            if (TechniqueName != null)
+            {
+            		effect.CurrentTechnique = effect.Techniques[TechniqueName];
+            }
+            
+            MadEffect x3d = new MadEffect(name, effect);
+            return InsertObject(x3d);
+        }
+    }
+}
