@@ -9,23 +9,23 @@ namespace Base3DWrappers
     public class ColorClass
     {
         //Fields
-        public Microsoft.Xna.Framework.Graphics.Color BaseColor;
+        public Microsoft.Xna.Framework.Color BaseColor;
 
         //Constructors
         public ColorClass()
         {
             // The default is opaque black (alpha 255).
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 255);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(0, 0, 0, 255);
         }
 
         public ColorClass(byte A, byte R, byte G, byte B)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(R, G, B, A);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(R, G, B, A);
         }
 
         public ColorClass(byte A, ColorClass Color)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(Color.R, Color.G, Color.B, A);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(Color.R, Color.G, Color.B, A);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Base3DWrappers
         /// </summary>
         public ColorClass(byte R, byte G, byte B)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(R, G, B, 255);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(R, G, B, (byte)255);
         }
 
         public byte A
@@ -103,17 +103,17 @@ namespace Base3DWrappers
 
         public void SetValue(byte A, byte R, byte G, byte B)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(R, G, B, A);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(R, G, B, A);
         }
 
         public void SetValue(byte A, ColorClass Color)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(Color.R,Color.G, Color.B, A);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(Color.R,Color.G, Color.B, A);
         }
 
         public void SetValue(byte R, byte G, byte B)
         {
-            this.BaseColor = new Microsoft.Xna.Framework.Graphics.Color(R, G, B, 255);
+            this.BaseColor = new Microsoft.Xna.Framework.Color(R, G, B, (byte)255);
         }
 
         public void SetAs_White()
