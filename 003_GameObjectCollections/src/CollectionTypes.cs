@@ -39,5 +39,7 @@ namespace GameObjectCollections
         Thorn,
         BubbleCollection,
         LookerBug,
+        Runtime_Level,
+        PMGroup,
     }
 }

@@ -710,7 +710,7 @@ namespace GameObjectCollections
         {
             tempV.SetAs_Subtract(Position, Opponent.Position);
             float Dot = 0;
-            Base3DWrappers.Vector3Class.Dot(OpponentInitialDir, tempV, ref Dot);
+            Base3DWrappers.Vector3Class.Dot(OpponentInitialDir, tempV, out Dot);
             return Dot < 0 && StandardEnableCheck();
         }
 
@@ -727,7 +727,7 @@ namespace GameObjectCollections
                 return false;
             }
 
-            Base3DWrappers.Vector3Class.XZDistanceSq(Opponent.Position, Position, ref temp);
+            Base3DWrappers.Vector3Class.XZDistanceSq(Opponent.Position, Position, out temp);
 
             if (temp < EnableDistSquared_Z)
             {
@@ -758,7 +758,7 @@ namespace GameObjectCollections
                 return true;
             }
 
-            Base3DWrappers.Vector3Class.XZDistanceSq(LoadedCharacters[i].Opponent.Position, LoadedCharacters[i].Position, ref temp);
+            Base3DWrappers.Vector3Class.XZDistanceSq(LoadedCharacters[i].Opponent.Position, LoadedCharacters[i].Position, out temp);
 
             if (temp > DisableDistSquared_Z)
             {

@@ -2,30 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameObjectCollections.CharacterController;
-using GameObjectCollections.CharacterController.Sounds;
 using MadMan3D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GameObjectCollections.CharacterController.Animations;
 using GameObjectCollections.CharacterController.StateMachine;
-using MadMan3D.Definitions.Particles;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects;
-using MadMan3D.Files;
-using MadMan3D.Files.H2MDFiles;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using MadMan3DPhysics;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedPleasantBody;
-using MadMan3D.Definitions.BaseWrappers;
 using MadMan3D.Definitions.MadCamera;
-using GameObjects.Entity.Lights;
 using GameObjects.Entity;
-using MadMan3D.Definitions.Materials;
-using GameObjects.Definitions;
 using GameObjectCollections.Level;
 
 namespace GameObjectCollections
@@ -155,7 +145,11 @@ namespace GameObjectCollections
             All,
             Some,
             Few,
-            None
+            None,
+            Full = All,
+            Standard = Some,
+            Minimal = Few,
+            Off = None
         }
 
         /// <summary>

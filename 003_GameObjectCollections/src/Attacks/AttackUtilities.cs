@@ -2,7 +2,6 @@ using GameObjectCollections.CharacterController.BugBallStates;
 using GameObjectCollections.CharacterController;
 using GameObjectCollections.CharacterController.StateMachine;
 using GameObjects;
-using GameObjects.Entity.GameEvent;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
@@ -26,9 +25,9 @@ namespace GameObjectCollections.Attacks
 			NewGameObject.PhysicsBody.AffectedByOtherBodies = false;
 			NewGameObject.PhysicsBody.AffectOtherBodies = false;
 			NewGameObject.PhysicsBody.AlwaysCheckForCollisions = true;
-			NewGameObject.PhysicsBody.SetBodyType(GameObjects.GameBodyTypes.OBJECTS);
+			NewGameObject.PhysicsBody.SetBodyType(BodyTypes.Attack);
 			NewGameObject.PhysicsBody.CollidableBodyTypes.Clear();
-			NewGameObject.PhysicsBody.CollidableBodyTypes.Add(GameObjects.GameBodyTypes.CHARACTERS);
+			NewGameObject.PhysicsBody.CollidableBodyTypes.Add(BodyTypes.Character);
 			return NewGameObject;
 		}
         /// <summary>

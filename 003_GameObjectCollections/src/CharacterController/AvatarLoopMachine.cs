@@ -1,12 +1,8 @@
 using System.Collections.Generic;
-using GameObjectCollections.Collection;
 using GameObjectCollections.CharacterController;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
-using GameObjects.Resources.GameResources.GameParticleSystem;
-using GameObjects.Resources;
 using MadMan3DPhysics;
-using MadMan3DDefinitions;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;

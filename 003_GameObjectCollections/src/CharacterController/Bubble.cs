@@ -1,18 +1,15 @@
 using System;
 
-using BaseEntity.Shared;
 
 using GameObjects;
 
 using GameObjects.Entity;
 
-using GameObjects.Entity.GameObjectDomain.GameObjectLink;
 
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
-using GameObjects.Export;
 
 using GameObjectCollections.PM;
 

@@ -9,8 +9,6 @@ using Base3DWrappers;
 using GameObjects.Connections;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.SpriteBody;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.SpriteBody.TextBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjectCollections.PM;
@@ -861,13 +859,13 @@ namespace GameObjectCollections.CharacterController
                     continue;
                 if (B.BubbleBody.Mass <= 0)
                     continue;
-                Vector3Class.DistanceSq(CharacterNode.Position, B.BubbleBody.Position, ref Temp);
+                Vector3Class.DistanceSq(CharacterNode.Position, B.BubbleBody.Position, out Temp);
                 if (Temp < GoalDistance)
                 {
                     float PartnerDistance = float.MaxValue;
                     if (Partner != null && Partner.Enabled)
                     {
-                        Vector3Class.DistanceSq(Partner.CharacterNode.Position, B.BubbleBody.Position, ref PartnerDistance);
+                        Vector3Class.DistanceSq(Partner.CharacterNode.Position, B.BubbleBody.Position, out PartnerDistance);
                     }
                     else
                     {
@@ -902,7 +900,7 @@ namespace GameObjectCollections.CharacterController
                     AI_GoalPosition.Z += Offset;
                 }
                 #endregion
-                Vector3Class.DistanceSq(AI_GoalPosition, CharacterNode.Position, ref temp);
+                Vector3Class.DistanceSq(AI_GoalPosition, CharacterNode.Position, out temp);
                 float Proximity = 0.7f;
                 if (temp < Proximity * Proximity)
                 {
@@ -1096,7 +1094,7 @@ namespace GameObjectCollections.CharacterController
                 return false;
             if (Bubble_Position.Y - AI_BugHeight < AI_JumpHeight_Min + Bug_Position.Y + AI_BugHeight)
                 return false;
-            Vector3Class.LengthSq(Bubble_Velocity, ref temp);
+            Vector3Class.LengthSq(Bubble_Velocity, out temp);
             const float MaxSpeed = 18;
             // Balls faster than 18 units/s are not super-jumped at, and the landing window is
             // narrower, at ±(0.5 + r).
@@ -1207,13 +1205,13 @@ namespace GameObjectCollections.CharacterController
                 if (B.BubbleBody.Mass <= 0)
                     continue;
                 float Temp = 0;
-                Vector3Class.DistanceSq(CharacterNode.Position, B.BubbleBody.Position, ref Temp);
+                Vector3Class.DistanceSq(CharacterNode.Position, B.BubbleBody.Position, out Temp);
                 if (Temp < GoalDistance)
                 {
                     float PartnerDistance = float.MaxValue;
                     if (Partner != null && Partner.Enabled)
                     {
-                        Vector3Class.DistanceSq(Partner.CharacterNode.Position, B.BubbleBody.Position, ref PartnerDistance);
+                        Vector3Class.DistanceSq(Partner.CharacterNode.Position, B.BubbleBody.Position, out PartnerDistance);
                     }
                     if (PartnerDistance >= Temp)
                     {
@@ -1236,7 +1234,7 @@ namespace GameObjectCollections.CharacterController
                     AI_GoalPosition.Z += Offset;
                 }
                 #endregion
-                Vector3Class.DistanceSq(AI_GoalPosition, CharacterNode.Position, ref temp);
+                Vector3Class.DistanceSq(AI_GoalPosition, CharacterNode.Position, out temp);
 
                 float Proximity = 0.7f;
                 if (temp < Proximity * Proximity)

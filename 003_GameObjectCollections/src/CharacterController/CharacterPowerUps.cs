@@ -18,5 +18,8 @@ namespace GameObjectCollections.CharacterController
         Drums,
         Bass,
         Guitar2,
+        Guitar1 = Guitar,
+        Vocals = Guitar,
+        GuitarAndBass2 = Guitar2,
     }
 }

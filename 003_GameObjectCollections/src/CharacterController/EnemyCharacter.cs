@@ -34,7 +34,7 @@ namespace GameObjectCollections.CharacterController
         /// <summary>
         /// ImmediateAggro is passed alongside Enable; how it is applied is left to each enemy.
         /// </summary>
-        public abstract void SetEnabled(bool Enable, bool ImmediateAggro);
+        public abstract void SetEnabled(bool Enable, bool ImmediateAggro = false);
 
         /// <summary>
         /// Enemy is able to display a temp remains

@@ -4,7 +4,6 @@ using System.IO;
 using Base3DWrappers;
 using GameObjectCollections.Attacks;
 using GameObjectCollections.CharacterController.StateMachine;
-using GameObjectCollections.CharacterController.StateMachine.States;
 using GameObjectCollections.DeathVolume;
 using GameObjectCollections.MovingPlatform;
 using GameObjects;
@@ -130,12 +129,12 @@ namespace GameObjectCollections.CharacterController
 		protected bool SubGroundCheck (GameObject GameObject, ContactInfo CI)
 		{
 			if ((GameObject is GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.GameBody) && (GameObject.AsPhysicsEntity.PhysicsBody.AffectOtherBodies)) {
-				Vector3Class.Dot (UpVector, CI.Normal, ref temp);
+				Vector3Class.Dot (UpVector, CI.Normal, out temp);
 				if (temp > 0.50f) {
 					tempV.SetAs_Subtract (CharacterNode.PhysicsBody.AABB_max, CharacterNode.PhysicsBody.AABB_min);
 					float g = 0.50f * Math.Max (tempV.X, Math.Max (tempV.Y, tempV.Z));
 					tempV.SetAs_Subtract (CI.Pos, CharacterNode.Position);
-					Vector3Class.Dot (tempV, UpVector, ref temp);
+					Vector3Class.Dot (tempV, UpVector, out temp);
 					if ((-temp < g)) {
 						float h = CharacterNode.Position.Y + (CharacterNode.PhysicsBody.AABB_max.Y - CharacterNode.PhysicsBody.AABB_min.Y) / 2.0f;
 						// Contacts below the box's mid height always pass. Higher contacts pass
@@ -278,7 +277,7 @@ namespace GameObjectCollections.CharacterController
 		/// AccTime. It is scaled by gravity, so zero gravity gives no force. AccTime must be
 		/// non-zero.
 		/// </summary>
-		internal void SetGoalVelocityY (float GoalSpeed, float AccTime)
+		internal void SetGoalVelocityY (float GoalSpeed, float AccTime = 1)
 		{
 			CharacterNode.PhysicsBody.GetVelocity (tempV);
 			float speedy = tempV.Y;
@@ -293,7 +292,7 @@ namespace GameObjectCollections.CharacterController
 		/// The fixed gain of 10 stands in for the gravity factor used for Y. The Y force is left at
 		/// zero so that vertical motion is untouched.
 		/// </summary>
-		internal void SetGoalVelocityXZ (Vector3Class GoalVelocity, float AccTime)
+		internal void SetGoalVelocityXZ (Vector3Class GoalVelocity, float AccTime = 1)
 		{
 			float SpotVelocity = 10;
 			CharacterNode.PhysicsBody.GetVelocity (tempV);

@@ -5,23 +5,13 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity;
 using GameObjects;
 using Base3DWrappers;
-using CollisionHelper;
-using GameObjects.Entity.Connections;
 using GameObjects.Connections;
 using System.IO;
 using MadMan3D.Definitions.MadMesh;
 using MadMan3D.Definitions.MadShaders;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity;
-using GameObjectCollections.CameraHint;
-using GameObjects.Handback;
-using GameObjects.Carrot;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody.ModeledGameBody;
-using SoundGUIObject;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.GameAnimatedBody;
-using MadMan3D.Definitions.Utilities;
 using MadMan3D.Definitions;
-using GameObjectCollections.Spot;
 using Utilities;
 
 namespace GameObjectCollections.CharacterController

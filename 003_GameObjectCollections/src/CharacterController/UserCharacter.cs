@@ -4,7 +4,6 @@ using GameObjectCollections.PowerUp;
 using GameObjects;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
-using GameObjects.SceneGraphObject.CameraObject;
 using MadMan3D.Definitions;
 using Utilities;
 namespace GameObjectCollections.CharacterController

@@ -3,7 +3,6 @@ using System.IO;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadShaders;
 using MadMan3D.Definitions.MadMesh;
-using MadMan3DPhysics.BaseMesh;
 
 using GameObjects;
 using GameObjects.Entity;

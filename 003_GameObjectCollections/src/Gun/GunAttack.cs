@@ -13,7 +13,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 using GameObjectCollections.Accessory;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Light;
-using Utilities.Shapes;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjectCollections.Attacks;
 using GameObjectCollections.Attacks.Projectile;
@@ -627,7 +626,7 @@ namespace GameObjectCollections.Gun
                     // firing direction. It is then snapped onto the plane through PathPoint with
                     // the tangent as its normal, which keeps shots on the path plane.
                     BaseBody.PhysicsBody.GetVelocity(vel);
-                    Vector3Class.Dot(vel, Direction, ref speed);
+                    Vector3Class.Dot(vel, Direction, out speed);
                     temp = 0.1F * speed;
                     tempV.SetAs_Multiply(Direction, ref temp);
                     subpos.SetAs_Add(Position, tempV);
@@ -763,7 +762,7 @@ namespace GameObjectCollections.Gun
         {
             if (GameObject.VisibleCheckResult)
             {
-                Vector3Class.Distance(Info[0].Pos, LaserSight.Position, ref temp);
+                Vector3Class.Distance(Info[0].Pos, LaserSight.Position, out temp);
                 LaserSight_MaxLength = 24;
                 LaserSightLength = Math.Min(temp / LaserSight_MaxLength, LaserSightLength);
             }
@@ -965,7 +964,7 @@ namespace GameObjectCollections.Gun
             Projectile.RigidObj.PhysicsBody.GetGravityVector(grav);
             if (!grav.IsEmpty())
             {
-                Vector3Class.XZDistance(Target, Position, ref temp);
+                Vector3Class.XZDistance(Target, Position, out temp);
                 var time = temp / Projectile.Speed;
                 // The required vertical rate is the height difference minus the drop over the
                 // flight time, divided by that time. The flight time is 0 when the target is

@@ -3,7 +3,6 @@ using MadMan3D.Definitions.MadMesh;
 using Utilities;
 
 using MadMan3DPhysics;
-using MadMan3DPhysics.BaseMesh;
 
 using Base3DWrappers;
 

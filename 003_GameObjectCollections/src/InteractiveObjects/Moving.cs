@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Base3DWrappers;
 using GameObjects;
-using BaseWrappers;
 using Utilities;
 
 namespace GameObjectCollections.InteractiveObjects

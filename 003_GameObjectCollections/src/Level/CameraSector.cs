@@ -96,8 +96,8 @@ namespace GameObjectCollections.Level
         /// </summary>
         static Vector3Class tempV = Vector3Class.Create();
         static Vector3Class tempV2 = Vector3Class.Create();
-        static Vector3Class PositionOffset = Vector3Class.Create();
-        static Vector3Class TargetOffset = Vector3Class.Create();
+        Vector3Class PositionOffset = Vector3Class.Create();
+        Vector3Class TargetOffset = Vector3Class.Create();
 
 
         /// <summary>

@@ -8,8 +8,8 @@ using GameObjects.Entity;
 using MadMan3D.Definitions.MadCamera;
 using MadMan3D.Definitions.MadDepthBlur;
 using Utilities;
-using MadMan3D.Definitions.MadSound;
 using MadMan3D.Definitions.MadFog;
+using Entity = GameObjects.Entity;
 
 namespace GameObjectCollections.Level
 {
@@ -51,7 +51,7 @@ namespace GameObjectCollections.Level
                     ((Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.AffectOtherBodies = false;
 
                     ((Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.CollidableBodyTypes.Clear();
-                    ((Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.CollidableBodyTypes.Add(Entity.GameObject.PhysicsState.CameraTrigger);
+                    ((Entity.PhysicsEntity.GamePhysicsEntity)CollectionNodes[i - 1].AsEmptyPhysicsVolume).PhysicsBody.CollidableBodyTypes.Add(BodyTypes.Player1ForceBody);
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace GameObjectCollections.Level
             // camera returns to PreviousSector instead. For example, entry (2, 0, 0) and exit (1,
             // 0, 0) give 2 > 0.
             tempV.SetAs_Subtract(CollectionNodes[HitIndex - 1].Position, Running_Player1.Position); tempV.Y = 0.0f;
-            Vector3Class.Dot(tempV, CameraSectors[HitIndex].InitialHitVector, ref temp);
+            Vector3Class.Dot(tempV, CameraSectors[HitIndex].InitialHitVector, out temp);
             if (temp > 0.0f) { HitIndex = CameraSectors[HitIndex].PreviousSector; }
             // EnableSector runs only on an actual change, so leaving back into the same sector
             // does not re-enable it.

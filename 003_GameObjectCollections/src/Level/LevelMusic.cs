@@ -9,8 +9,6 @@ using MadMan3D.Definitions.MadCamera;
 using System.IO;
 using Microsoft.Xna.Framework.Audio;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedPleasantBody;
-using GameObjects.Entity.Lights;
 using MadMan3DPhysics;
 using Utilities;
 

@@ -179,7 +179,7 @@ namespace GameObjectCollections.Menu
     /// Renders the \ref State to the specified shader.
     /// </summary>
     /// <param name="Shader">The shader to which to render.</param>
-    public void Render(MadShaders.ShaderInfo Shader)
+    public void Render(MadMan3D.Definitions.MadShaders.ShaderInfo Shader)
     {
       if (Disabled)
         return;
@@ -217,7 +217,7 @@ namespace GameObjectCollections.Menu
       }
     }
 
-    private void Render(MadShaders.ShaderInfo Shader, int index, bool Pulsate)
+    private void Render(MadMan3D.Definitions.MadShaders.ShaderInfo Shader, int index, bool Pulsate)
     {
       Shader.BaseTextureID = Textures[index];
       // A slot holding -1 has no loaded texture, so it is skipped.

@@ -11,7 +11,6 @@ using GameObjectCollections;
 using MadMan3DPhysics;
 using Base3DWrappers;
 using GameObjectCollections.CharacterController;
-using GameObjectCollections.Conveyor;
 
 namespace GameObjectCollections.MovingPlatform
 {
@@ -172,7 +171,7 @@ namespace GameObjectCollections.MovingPlatform
                     // the path.
                     if (CharCheck && tempV.IsEmpty())
                     {
-                        Vector3Class.DistanceSq(Nodes[CurrentWaitNode].Position, Platform.Position, ref temp);
+                        Vector3Class.DistanceSq(Nodes[CurrentWaitNode].Position, Platform.Position, out temp);
                         if (temp < .001f)
                         {
                             CharacterFailCheck = false;
@@ -398,7 +397,7 @@ namespace GameObjectCollections.MovingPlatform
         void PathAnimate(float SecondsElapsed)
         {
             toCurrent.SetAs_Subtract(PathEnd, Platform.Position);
-            Vector3Class.Dot(toCurrent, PathDirection, ref temp);
+            Vector3Class.Dot(toCurrent, PathDirection, out temp);
 
             // A negative dot product means the platform has overshot PathEnd. It is snapped onto
             // the end point and the next segment is chosen.

@@ -20,13 +20,18 @@ namespace GameObjectCollections.PM
 			PMCount = Count;
 			for (int i = 0; i < Count; i++)
 			{
-				AddObject(GameItemTypes.PM, PMName);
+				AddObject(GameItemTypes.ParticleMachine, PMName);
 				CollectionNodes[i].Enabled = false;
 				// Particles are kept when the machine is not visible, so an effect is not cleared
 				// while it is still playing off screen.
 				CollectionNodes[i].AsParticleMachine.FlushParticlesOnNotVisible = false;
 			}
 		}
+
+        public override CollectionTypes CollectionType
+        {
+            get { return CollectionTypes.PMGroup; }
+        }
 
         private GameParticleMachine CurrentPM
         {

@@ -11,8 +11,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using MadMan3DPhysics;
 using GameObjectCollections.Attacks;
 using MadMan3D.Definitions;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.PlayerCharacter.ControlAI_01;
-using GameObjectCollections.Characters;
 
 namespace GameObjectCollections.PowerUp
 {

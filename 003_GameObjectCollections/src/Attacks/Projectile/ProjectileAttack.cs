@@ -4,13 +4,11 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using Base3DWrappers;
 using System.IO;
 using Utilities;
-using MadMan3DDefinitions;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 using MadMan3DPhysics;
 using MadMan3DPhysics.Primitives;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
-using MadManSound;
 
 namespace GameObjectCollections.Attacks.Projectile {
     /// <summary>

@@ -6,11 +6,7 @@ using GameObjects.Entity;
 using Utilities;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
-using MadMan3DDefinitions;
 using GameObjectCollections;
-using GameObjectCollections.CharacterTriggerVolumes.InteractModelVolume;
-using GameObjectCollections.CharacterTriggerVolumes.BugExplodeModelVolume;
-using GameObjectCollections.CharacterTriggerVolumes;
 
 namespace GameObjectCollections.CharacterController.BugBallStates
 {

@@ -7,7 +7,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using MadMan3DPhysics;
 using System;
 using Utilities;
-using MMDSys = MadMan3DDefinitions.SystemTypes;
 
 namespace GameObjectCollections.CharacterController.BugBallStates {
 	/// <summary>

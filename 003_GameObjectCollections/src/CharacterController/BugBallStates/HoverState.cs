@@ -8,10 +8,7 @@ using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
-using GameObjects.Entity.Associations;
 using GameObjectCollections.CharacterController.BugBallStates;
-using MadManSound;
-using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume.PlainModel;
 
 namespace GameObjectCollections.CharacterController.BugBallStates
 {

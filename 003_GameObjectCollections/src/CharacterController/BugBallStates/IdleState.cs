@@ -74,7 +74,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 			// walks.
 			if (!tempV.IsEmpty())
 			{
-				Vector3Class.Dot(tempV, Character.CharacterNode.FacingDirection, ref dot);
+				Vector3Class.Dot(tempV, Character.CharacterNode.FacingDirection, out dot);
 				if (dot < 0)
 				{
 					stateTransition = States[TurnState.StateIndex_Static];

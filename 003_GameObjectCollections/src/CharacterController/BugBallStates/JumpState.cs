@@ -5,7 +5,6 @@ using GameObjects;
 using MadMan3DPhysics;
 using GameObjects.Entity;
 using Utilities;
-using GameObjects.Event;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 
 

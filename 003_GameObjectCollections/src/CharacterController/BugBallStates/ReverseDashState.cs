@@ -2,7 +2,7 @@ using System;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using Base3DWrappers;
-using EvteLorPhysics;
+using MadMan3DPhysics;
 
 namespace GameObjectCollections.CharacterController.BugBallStates
 {

@@ -1,7 +1,6 @@
 using Base3DWrappers;
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.Entity.GameEvent;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
@@ -9,7 +8,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Co
 using MadMan3DPhysics;
 using System;
 using Utilities;
-using MMDSys=MadMan3DDefinitions.SystemTypes;
 using Physics = MadMan3DPhysics;
 
 namespace GameObjectCollections.CharacterController.BugBallStates {

@@ -8,7 +8,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using MadMan3DPhysics;
 using Utilities;
-using MMDSys=MadMan3DDefinitions.SystemTypes;
 
 namespace GameObjectCollections.CharacterController.BugBallStates {
 	/// <summary>

@@ -4,20 +4,13 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GameObjectCollections.CharacterController.Animations;
-using GameObjectCollections.CharacterController.Sounds;
 using GameObjectCollections.CharacterController.StateMachine;
-using MadMan3D.Definitions.Particles;
-using MadMan3D.Definitions.BaseWrappers;
 using MadMan3D;
-using MadMan3D.Definitions.Utilities;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using GameObjects.Entity;
-using GameObjects.Managers;
-using GameObjects.Definitions;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using Base3DWrappers;
 using MadMan3DPhysics;
@@ -89,7 +82,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 
         public override void Animate(float SecondsElapsed, Vector2Class AnalogStick_L, Vector2Class AnalogStick_R, float LTrigger, float RTrigger)
         {
-            tempV.SetAs_CopyXYZ(Character.CharacterNode.Velocity);
+            Character.CharacterNode.GetVelocity(tempV);
             // Only the Z component feeds the maximum, so speed along X is not recorded here.
             ActualMaxSpeed = Math.Max(ActualMaxSpeed, Math.Abs(tempV.Z));
 

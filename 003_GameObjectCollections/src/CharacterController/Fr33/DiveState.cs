@@ -6,7 +6,6 @@ using Base3DWrappers;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity;
-using MadManSound;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 
 namespace GameObjectCollections.CharacterController.Fr33
@@ -67,7 +66,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // Forward speed is the current horizontal speed plus 30 along the facing direction.
             // Example: running at 20 gives 50.
             mag += MinDiveSpeed;
-            this.GameCharacter.GetFacingDirection(GoalVelocity);
+            Character.CharacterNode.GetFacingDirection(GoalVelocity);
             GoalVelocity.SetAs_Multiply(GoalVelocity, ref mag);
             
             InAirLoop = false;

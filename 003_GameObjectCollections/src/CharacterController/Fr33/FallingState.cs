@@ -2,7 +2,6 @@ using GameObjects;
 using MadMan3D.Definitions;
 using Base3DWrappers;
 using MadMan3D;
-using MadManSound;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
@@ -79,7 +78,7 @@ namespace GameObjectCollections.CharacterController.Fr33
       Character.CharacterNode.GetVelocity(GoalVelocity);
       GoalVelocity.Y = 0;
       float goalSpeed = 0; //set the goal walk speed to whatever the character's current physics movement speed is, so this movement has continuity.
-      Vector3Class.Length(GoalVelocity, ref goalSpeed);
+      Vector3Class.Length(GoalVelocity, out goalSpeed);
       Character.CharacterNode.GetFacingDirection(GoalVelocity);
       GoalVelocity.SetAs_Multiply(GoalVelocity, ref goalSpeed);
       FallTimer = 0;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Base3D;
 using Base3DWrappers;
 using MadMan3D;
-using MadMan3D.Definitions.Entities;
 using MadMan3D.Definitions.MadShaders;
 using MadMan3DPhysics;
 using MadMan3DPhysics.Primitives;
-using MadManSound;
 using GameObjects;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
@@ -136,14 +133,15 @@ namespace GameObjectCollections.CharacterController.Fr33
 
             Vector3Class Pos = Vector3Class.Create();
             Vector3Class Scale = Vector3Class.Create();
+            float Half = 0.5f;
             Scale.SetAs_Subtract(CharacterNode.PhysicsBody.AABB_max, CharacterNode.PhysicsBody.AABB_min);
-            Pos.SetAs_Multiply(Scale, (0.5f));
+            Pos.SetAs_Multiply(Scale, ref Half);
             Pos.SetAs_Add(CharacterNode.PhysicsBody.AABB_min, Pos);
             Box_Geometry Box = new Box_Geometry(MatrixClass.CreateFromIdentity(), Pos, Scale);
             Box.DebugDraw(GameInstance.RenderController, new ColorClass(0, 255, 0), true);
 
             Scale.SetAs_Subtract(LowerPhysFeeler.PhysicsBody.AABB_max, LowerPhysFeeler.PhysicsBody.AABB_min);
-            Pos.SetAs_Multiply(Scale, (0.5f));
+            Pos.SetAs_Multiply(Scale, ref Half);
             Pos.SetAs_Add(LowerPhysFeeler.PhysicsBody.AABB_min, Pos);
             Box = new Box_Geometry(MatrixClass.CreateFromIdentity(), Pos, Scale);
             Box.DebugDraw(GameInstance.RenderController, new ColorClass(0, 255, 0), true);

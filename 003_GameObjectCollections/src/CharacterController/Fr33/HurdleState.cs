@@ -1,31 +1,11 @@
 using System.Collections.Generic;
-using MadManSound;
 using Base3DWrappers;
-using Utilities.Graphics.Display;
-using Utilities.Input;
-using Utilities.Audio.Midi;
-using Utilities.Audio;
-using MadMan3DDefinitions;
 using MadMan3DPhysics;
 using GameObjects;
-  using GameObjects.GameElement;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
-using GameObjects.Attachments;
-using GameObjects.Attachments.Renderables;
-using GameObjects.Attachments.Renderables.Billboard;
-using GameObjects.Controllable;
-using GameObjects.Controllable.Ai;
-using GameObjects.Controllable.Ai.JobControllers;
-using GameObjects.Controllable.Ai.JobControllers.JobData;
-using GameObjects.Controllable.Ai.Transitions;
-using Utilities.RenderQueues;
-using Utilities.RenderTargets;
-using GameObjects.Controllable.Ai.StateController;
-using Utilities.Asserts;
-using GameObjectCollections.ObscureFamilies;
 
 namespace GameObjectCollections.CharacterController.Fr33
 {
@@ -80,7 +60,7 @@ namespace GameObjectCollections.CharacterController.Fr33
       Character.CharacterNode.GetVelocity(GoalVelocity);
       GoalVelocity.Y = 0f;
       float HurdleSpeed = 0f;
-      Vector3Class.Length(GoalVelocity, ref HurdleSpeed);
+      Vector3Class.Length(GoalVelocity, out HurdleSpeed);
       HurdleSpeed += MinHurdleSpeed;
       // GoalVelocity is reused to hold the unit facing vector and is then scaled in place.
       Character.CharacterNode.GetFacingDirection(GoalVelocity);

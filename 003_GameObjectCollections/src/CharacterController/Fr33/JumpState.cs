@@ -1,7 +1,6 @@
 using Base3DWrappers;
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.Entity.GameEvent;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
@@ -51,7 +50,7 @@ namespace GameObjectCollections.CharacterController.Fr33 {
 			((GameBody)Character.CharacterNode).GetFacingDirection(GoalVelocity);
 			// Example: velocity (3,0,4) has length 5, and with facing (0,0,1) the goal becomes
 			// (0,0,5).
-			GoalVelocity.SetAs_Multiply(GoalVelocity,GoalMagnitude);
+			GoalVelocity.SetAs_Multiply(GoalVelocity,ref GoalMagnitude);
 			IntroFinished=false;
 		}
 		protected void OnIntroFinished() {IntroFinished=true;}

@@ -1,30 +1,10 @@
-using MadManSound;
 using Base3DWrappers;
-using Utilities.Graphics.Display;
-using Utilities.Input;
-using Utilities.Audio.Midi;
-using Utilities.Audio;
-using MadMan3DDefinitions;
 using MadMan3DPhysics;
 using GameObjects;
-  using GameObjects.GameElement;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
-using GameObjects.Attachments;
-using GameObjects.Attachments.Renderables;
-using GameObjects.Attachments.Renderables.Billboard;
-using GameObjects.Controllable;
-using GameObjects.Controllable.Ai;
-using GameObjects.Controllable.Ai.JobControllers;
-using GameObjects.Controllable.Ai.JobControllers.JobData;
-using GameObjects.Controllable.Ai.Transitions;
-using Utilities.RenderQueues;
-using Utilities.RenderTargets;
-using GameObjects.Controllable.Ai.StateController;
-using Utilities.Asserts;
-using GameObjectCollections.ObscureFamilies;
 using GameObjectCollections.InteractiveObjects;
 
 namespace GameObjectCollections.CharacterController.Fr33

@@ -41,7 +41,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // This overwrites the velocity with the facing direction and then scales it by the
             // saved speed, so the character moves where it faces rather than where it was sliding.
             Character.CharacterNode.GetFacingDirection(GoalVelocity);
-            GoalVelocity.SetAs_Multiply(GoalVelocity, Length);
+            GoalVelocity.SetAs_Multiply(GoalVelocity, ref Length);
         }
 
         protected void OnSlideFinished()

@@ -8,8 +8,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
-using GameObjects.Entity.PhysicsEntity.ScriptedPhysicsEntity;
-using GameObjects.Entity.PhysicsEntity.ScriptedPhysicsEntity.PhysicsComponents;
 
 namespace GameObjectCollections.CharacterController.Fr33
 {
@@ -91,7 +89,7 @@ namespace GameObjectCollections.CharacterController.Fr33
                 this.tempV.SetValue(Fr33Character.WallNormal);
                 this.tempV.Negate();
                 // Faces into the wall, opposite its normal.
-                GameCharacter.SetFacingDirection_AniThread(tempV);
+                Character.CharacterNode.SetFacingDirection_AniThread(tempV);
             }
             this.Character.CharacterNode.PhysicsBody.GetGravityVector(tempV);
             // Force scales with friction, mass and gravity, so the push keeps pace with surface

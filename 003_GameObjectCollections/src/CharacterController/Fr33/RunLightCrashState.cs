@@ -14,7 +14,7 @@ namespace GameObjectCollections.CharacterController.Fr33
         public static Fr33BaseState Instance;
         protected AnimationInfo CrashAni;
         protected AnimationInfo IdleAni;
-        private Controller.AnimationTimeDelegateF CrashFinishedDel;
+        private GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller.AnimationTimeDelegateF CrashFinishedDel;
 
         public RunLightCrashState(GameInstance GameInstance, GameCharacter Character) : base(GameInstance, Character, "RunLightCrash")
         {
@@ -32,7 +32,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // The crash callback ends the state, so exit is tied to the crash animation finishing
             // rather than to a timer.
             Character.CharacterNode.LoadForegroundAnimation(CrashAni, 0, 0.1f, CrashFinishedDel, float.MaxValue);
-            Character.CharacterNode.LoadBackgroundAnimation(IdleAni, TransitionTime: 0, Loop: false);
+            Character.CharacterNode.LoadBackgroundAnimation(IdleAni, 0, false);
 
             ((RigidBody)Character.CharacterNode.PhysicsBody).Freeze();
             ((RigidBody)Character.CharacterNode.PhysicsBody).UnFreeze();
@@ -59,7 +59,7 @@ namespace GameObjectCollections.CharacterController.Fr33
         {
             base.SetInitialValues();
 
-            CrashAni = new AnimationInfo(new EntityNameStruct("run_light_hit_wall", "fr33_test\\Used"), TransitionTime: 0.7f, Time: 0, Speed: 1);
+            CrashAni = new AnimationInfo(new EntityNameStruct("run_light_hit_wall", "fr33_test\\Used"), 0.7f, 0, 1);
             IdleAni = new AnimationInfo(new EntityNameStruct("idle_0", "fr33_test\\Used"), .0f, 0f, 1f);
             CrashFinishedDel = OnCrashFinished;
         }

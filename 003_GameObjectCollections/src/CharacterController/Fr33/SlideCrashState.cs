@@ -2,7 +2,6 @@ using Base3DWrappers;
 
 using GameObjects;
 using GameObjects.Entity;
-using GameObjects.Entity.GameEvent;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;

@@ -58,7 +58,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // The slide speed is the current horizontal speed plus SlideSpeed, pointed along
             // facing. For example, moving at 5 gives 105 forward.
             float Magnitude = 0;
-            Vector3Class.Length(GoalVelocity, ref Magnitude);
+            Vector3Class.Length(GoalVelocity, out Magnitude);
             Magnitude += SlideSpeed;
             Character.CharacterNode.GetFacingDirection(GoalVelocity);
             GoalVelocity.SetAs_Multiply(GoalVelocity, ref Magnitude);

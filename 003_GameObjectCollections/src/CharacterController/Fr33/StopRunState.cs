@@ -6,7 +6,6 @@ using Base3DWrappers;
 using GameObjects;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity;
-using MadManSound;
 using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 
 namespace GameObjectCollections.CharacterController.Fr33

@@ -2,11 +2,11 @@ using GameObjects;
 using MadMan3D.Definitions;
 using Base3DWrappers;
 using MadMan3D;
-using MadManSound;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity;
 using MadMan3DPhysics;
 using Utilities;
+using VisiblePhysicsEntity = GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 
 namespace GameObjectCollections.CharacterController.Fr33
 {
@@ -95,7 +95,7 @@ namespace GameObjectCollections.CharacterController.Fr33
       Character.CharacterNode.GetVelocity(GoalVelocity);
       GoalVelocity.Y = 0;
       float goalSpeed = 0; //set the goal walk speed to whatever the character's current physics movement speed is, so this movement has continuity.
-      Vector3Class.Length(GoalVelocity, ref goalSpeed);
+      Vector3Class.Length(GoalVelocity, out goalSpeed);
       Character.CharacterNode.GetFacingDirection(GoalVelocity);
       // The horizontal speed is kept, but its direction is replaced by the facing direction. For
       // example, a velocity of (3, 7, 4) gives a speed of 5 along the facing direction.
@@ -128,7 +128,7 @@ namespace GameObjectCollections.CharacterController.Fr33
       GoalVelocity.Y = 0;
       float goalSpeed = 0;
       // The squared speed computed here is not used; landing always leads to IdleState.
-      Vector3Class.LengthSq(GoalVelocity, ref goalSpeed);
+      Vector3Class.LengthSq(GoalVelocity, out goalSpeed);
       stateTransition = Fr33.IdleState.Instance;
       stateFinished = true;
 

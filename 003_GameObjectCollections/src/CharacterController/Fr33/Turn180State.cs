@@ -1,5 +1,4 @@
 using System;
-using BaseWrappers;
 using GameObjects;
 using Utilities;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;

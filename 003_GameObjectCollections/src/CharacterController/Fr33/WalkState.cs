@@ -71,7 +71,7 @@ namespace GameObjectCollections.CharacterController.Fr33
 
             // Give up walking if no joystick input or input points backwards
             float dot = 0;
-            Vector3Class.Dot(GoalVelocity, Character.CharacterNode.FacingDirection, ref dot);
+            Vector3Class.Dot(GoalVelocity, Character.CharacterNode.FacingDirection, out dot);
             // A negative dot means the stick points more than 90 degrees away from the facing
             // direction. Running levels stop through StopRunState, while plain walking goes idle.
             if ((GoalVelocity.IsEmpty()) || (dot < 0))
@@ -91,7 +91,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // If want to walk forward, but are against wall, push or crash instead
             if (Fr33Character.IsAgainstWall)
             {
-                Vector3Class.Dot(Fr33Character.WallNormal, GoalVelocity, ref dot);
+                Vector3Class.Dot(Fr33Character.WallNormal, GoalVelocity, out dot);
                 // Negated because the wall normal points away from the wall; above 0.8 the input
                 // is within about 37 degrees of straight into it. Levels 0 and 1 push, higher
                 // levels crash.

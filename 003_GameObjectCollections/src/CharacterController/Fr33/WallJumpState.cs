@@ -83,7 +83,7 @@ namespace GameObjectCollections.CharacterController.Fr33
 			GoalVelocity.Y = 0;
 
 			float temp = 0;
-			Vector3Class.LengthSq(GoalVelocity, ref temp);
+			Vector3Class.LengthSq(GoalVelocity, out temp);
 			stateTransition = IdleState.Instance;
 			stateFinished = true;
 		}

@@ -3,7 +3,6 @@ using GameObjects;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
-using Base3D;
 using Base3DWrappers;
 using MadMan3DPhysics;
 using Utilities;
@@ -21,7 +20,7 @@ namespace GameObjectCollections.CharacterController.ThornBugStates
 
         protected float WalkSpeed;
         
-        protected AnimatedBody.AnimationInfo WalkAni;
+        protected GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.AnimationInfo WalkAni;
         protected SoundWrapper WalkSound;
         #endregion
 
@@ -106,7 +105,7 @@ namespace GameObjectCollections.CharacterController.ThornBugStates
         {
             base.SetInitialValues();
             WalkSpeed = 30;
-            WalkAni = new AnimatedBody.AnimationInfo(new EntityNameStruct("run", "thornbug2"));
+            WalkAni = new GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.AnimationInfo(new EntityNameStruct("run", "thornbug2"));
             BugCharacter.CharacterNode.LoadAnimationIntoMemory(WalkAni.Animation);
             WalkSound = new SoundWrapper(GameInstance, new EntityNameStruct("Bug_Run2", "bugs"));
         }

@@ -8,7 +8,6 @@ namespace GameObjects.Collection
     using GameObjects.Entity;
     using Base3DWrappers;
     using System.IO;
-    using GameObjects.Entity.VisibleEntity;
 
     /// <summary>
     /// Game object made of child objects; most calls are forwarded to every child that is not

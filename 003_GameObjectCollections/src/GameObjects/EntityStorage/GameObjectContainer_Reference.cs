@@ -1,8 +1,5 @@
 using GameObjects.Entity;
 using GameObjects;
-using GameObjects.CollidableEntity;
-using GameObjects.VisibleGameEntity;
-using GameObjects.Entity.LineEntity;
 
 namespace GameObjects.EntityStorage
 {

@@ -1,6 +1,5 @@
 using GameObjects;
 using Utilities;
-using GameObjectCollections.LayerItem;
 using Base3DWrappers;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
