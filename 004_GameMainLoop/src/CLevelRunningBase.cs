@@ -18,7 +18,6 @@ using GameObjects;
 using GameObjects.Camera;
 using GameObjects.Entity;
 using GameObjects.Entity.PhysicsEntity;
-using GameObjects.Entity.PhysicsEntity.RagdollRig.Base;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
@@ -28,7 +27,6 @@ using GameObjectCollections;
 using Utilities;
 using MadMan3DPhysics;
 using GameObjectCollections.Level;
-using GameObjectCollections.Level.LevelObjects;
 #endregion
 
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace GameMainLoop
 {
@@ -13,6 +14,18 @@ namespace GameMainLoop
         public abstract Boolean Ready { get; }
 
         protected void ClearInfo()
+        {
+
+        }
+
+        /// <summary>Reads the saved info that Save wrote; the interface holds none of its own.</summary>
+        protected void Read(BinaryReader Reader)
+        {
+
+        }
+
+        /// <summary>Writes the saved info for Read; the interface holds none of its own.</summary>
+        protected void Save(BinaryWriter Writer)
         {
 
         }

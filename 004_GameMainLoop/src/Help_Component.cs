@@ -3,7 +3,7 @@ namespace GameMainLoop {
 	using GameObjects;
 	using GameObjectCollections;
 	using Base3D = Base3DWrappers;
-	using Base3DMath = Base3DMathClasses;
+	using CharacterController = GameObjectCollections.CharacterController;
 	using MadMan3DPhysics;
 	using GameObjects.Entity;
 	using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
@@ -87,7 +87,7 @@ namespace GameMainLoop {
 			SetValues();
 		}
 
-		public override MainLoopComponent.MainLoopStates MainLoopState {
+		public override MainLoopStates MainLoopState {
 			get { 
 				return MainLoopStates.Tutorial;
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using MadMan3Dx.MainLoop;
 using MadMan3D.Definitions;
 using MadMan3D.Definitions.MadIO;
 using Utilities;
@@ -10,7 +9,6 @@ using MadMan3D.Definitions.MadShaders;
 using GameObjects.Entity;
 using GameObjectCollections.Level.LoadingScreens;
 using GameObjectCollections.CharacterController;
-using GameObjectCollections.Props;
 using GameObjectCollections;
 using GameObjectCollections.Level;
 using GameObjects;
@@ -120,12 +118,12 @@ namespace GameMainLoop
                     Thread.Sleep(0);
                 }
 
-                TimeProbe.ClearAll();
-                TimeProbe.start("TotalLoadTime");
+                Utilities.TimeProbe.ClearAll();
+                Utilities.TimeProbe.start("TotalLoadTime");
 
                 LoadLevel(LoadLevelName);
 
-                BinaryContentLoader BinaryFileLoader = GameInstance.BinaryContentLoader;
+                BinaryContentLoaderInterface BinaryFileLoader = GameInstance.BinaryContentLoader;
 
                 System.IO.BinaryReader BinaryReader = BinaryFileLoader.LoadContent(
                     AvatarCollectionName.GetFile(GameInstance, GameItemTypes.AvatarCollection)
@@ -146,7 +144,7 @@ namespace GameMainLoop
                 // half-built scene.
                 LoadingCompleted = true;
 
-                TimeProbe.end("TotalLoadTime", false, TimeProbe.GetTimeInSeconds());
+                Utilities.TimeProbe.end("TotalLoadTime", false, Utilities.TimeProbe.GetTimeInSeconds());
 
                 SetLoadingResultsString();
             }
@@ -350,18 +348,18 @@ namespace GameMainLoop
         {
             LoadingResultsString = string.Format(
                 LoadingResultsFormatString,
-                TimeProbe.Seconds("TotalLoadTime"),
-                TimeProbe.Seconds("AniLoad"),
-                TimeProbe.Seconds("AniLoad_Outer"),
-                TimeProbe.Seconds("TextureLoad"),
-                TimeProbe.Seconds("TextureLoad_Outer"),
-                TimeProbe.Seconds("MeshLoad"),
-                TimeProbe.Seconds("MeshLoad_Outer"),
-                TimeProbe.Seconds("PhysMeshLoad"),
-                TimeProbe.Seconds("SoundLoad"),
-                TimeProbe.Seconds("LoadTest_0"),
-                TimeProbe.Seconds("LoadTest_1"),
-                TimeProbe.Seconds("LoadTest_2")
+                Utilities.TimeProbe.Seconds("TotalLoadTime"),
+                Utilities.TimeProbe.Seconds("AniLoad"),
+                Utilities.TimeProbe.Seconds("AniLoad_Outer"),
+                Utilities.TimeProbe.Seconds("TextureLoad"),
+                Utilities.TimeProbe.Seconds("TextureLoad_Outer"),
+                Utilities.TimeProbe.Seconds("MeshLoad"),
+                Utilities.TimeProbe.Seconds("MeshLoad_Outer"),
+                Utilities.TimeProbe.Seconds("PhysMeshLoad"),
+                Utilities.TimeProbe.Seconds("SoundLoad"),
+                Utilities.TimeProbe.Seconds("LoadTest_0"),
+                Utilities.TimeProbe.Seconds("LoadTest_1"),
+                Utilities.TimeProbe.Seconds("LoadTest_2")
                 );
         }
 		
@@ -374,7 +372,7 @@ namespace GameMainLoop
 			// same shader is reused for the recommendation screen, the videos, the loading
 			// background and the animated loading indicator.
 			IntroShader.CullMode = MadMan3D.Definitions.MadShaders.CullMode.NoCull;
-            IntroShader.Effect = GameObjects.GameEffects.TextureRender;
+            IntroShader.Effect = StandardShaders.Textured;
 			IntroShader.LightingOn = false;
 			IntroShader.MaterialStruct.Diffuse.SetAs_White();
 			IntroShader.MeshPrimitive = MadPrimitives.UnitSprite;

@@ -3,7 +3,7 @@ namespace GameMainLoop {
 	using System.Collections.Generic;
 	using System.Linq;
 	using Base3D = Base3DWrappers;
-	using Base3DMath = Base3DMathClasses;
+	using CharacterController = GameObjectCollections.CharacterController;
 	using Microsoft.Xna.Framework;
 	using GameObjects;
 	using GameObjectCollections;
@@ -172,7 +172,7 @@ namespace GameMainLoop {
 		public int StartPresser;
 
 
-		public override MainLoopComponent.MainLoopStates MainLoopState {
+		public override MainLoopStates MainLoopState {
 			get { return MainLoopStates.MainMenu; }
 		}
 

@@ -1011,5 +1011,29 @@ namespace GameMainLoop
         {
 
         }
+
+        /// <summary>
+        /// The menu is opened per controller through Begin(int) and lives as long as its level, so
+        /// the main loop's state members do not apply to it.
+        /// </summary>
+        public override void Begin()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Dispose()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void OnCollisionBegin(MadMan3DPhysics.Body Body1, MadMan3DPhysics.Body Body2, Utilities.ExtendableArray<MadMan3DPhysics.ContactInfo> Info)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override MainLoopStates MainLoopState
+        {
+            get { throw new NotSupportedException(); }
+        }
     }
 }

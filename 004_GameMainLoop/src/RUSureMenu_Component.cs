@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GameObjects;
 using GameObjects.Entity;
 using Base3DWrappers;
-using Base3DWrappers.VertexTypes;
 using MadMan3DPhysics;
 using GameObjectCollections;
 using GameObjectCollections.CharacterController;
@@ -12,7 +11,6 @@ using MadMan3D.Definitions.MadShaders;
 using MadMan3D.Definitions.MadMesh.Bounding;
 using Utilities;
 using Microsoft.Xna.Framework;
-using MadMan3D.LevelInformation.LoadLevel;
 
 namespace GameMainLoop
 {

@@ -87,6 +87,30 @@ namespace GameMainLoop
         public override void ButtonUp(int ControllerIndex, UserInputButtons Button)
         {
         }
+
+        /// <summary>
+        /// The warning is opened inside the main menu through Begin(int) and lives as long as the
+        /// menu, so the main loop's state members do not apply to it.
+        /// </summary>
+        public override void Begin()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override void Dispose()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override void OnCollisionBegin(Body Body1, Body Body2, ExtendableArray<ContactInfo> Info)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override MainLoopStates MainLoopState
+        {
+            get { throw new System.NotSupportedException(); }
+        }
         public override void Init(GameObjects.GameInstance GameInstance)
         {
             base.Init(GameInstance);

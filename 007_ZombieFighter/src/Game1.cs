@@ -31,11 +31,7 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine;
 using GameObjects.Camera;
-using GameObjects.CollisionPair;
-using GameObjects.Emitter;
 using GameObjects.Text;
-using GameObjectCollections.Menu.Controls;
-using GameObjectCollections.Sprite;
 using GameMainLoop;
 using MadMan3DPhysics;
 using Utilities;
@@ -43,18 +39,16 @@ using Utilities;
 
 #region jelly stuff
 using MadMan3D.Definitions;
-using MadMan3DDefinitions.Rendering;
 using MadMan3DPhysics.Filtering;
 #endregion
 using System.Threading;
-using MadMan3D.Swarm;
 
 namespace ZombieFighter
 {
 	/// <summary>
 	/// This is the main type for your game
 	/// </summary>
-	public partial class Game1 : Microsoft.Xna.Framework.Game, InitializationInterface, AchievementInterface, VibrateInterface
+	public partial class Game1 : Microsoft.Xna.Framework.Game, InitializationInterface, AchievementInterface, VibrateInterface, CollisionInterface
 	{
 
 		#region Variables
@@ -253,6 +247,8 @@ namespace ZombieFighter
 				GameInstance.Scene.CameraContainer = Container;
 				Container.Activate();
 				MainLoop = new MainLoop(GameInstance, this);
+				// Collisions reach MainLoop and the objects through the CollisionInterface members.
+				GameInstance.PhysicsWorld.SetCollisionInterface(this);
 
 				DebugTextManager = new GameTextManager(GameInstance);
 
@@ -447,9 +443,26 @@ namespace ZombieFighter
 		{
 		}
 
+		/// <summary>
+		/// A request with no controller index rumbles every pad. The returned ID names this
+		/// request on each pad that took it, so KillVibrate stops only this rumble.
+		/// </summary>
 		public int Vibrate(VibroClass VibroClass)
 		{
-			throw new Exception("have to set up vibrate for muliple players");
+			int VibroID = ++LastVibroID;
+			for (int a = 0; a < PlayersJoysticks.Length; a++)
+			{
+				if (VibroClass.ControllerIndex < 0 || VibroClass.ControllerIndex == a)
+					PlayersJoysticks[a].Vibrate(VibroClass, VibroID);
+			}
+			return VibroID;
+		}
+		private int LastVibroID = -1;
+
+		public void KillVibrate(int VibroID)
+		{
+			for (int a = 0; a < PlayersJoysticks.Length; a++)
+				PlayersJoysticks[a].KillVibrate(VibroID);
 		}
 		#endregion
 
@@ -625,6 +638,10 @@ namespace ZombieFighter
 					return UserInputButtons.DPadUp;
 				case Buttons.LeftShoulder:
 					return UserInputButtons.LShoulder;
+				case Buttons.LeftStick:
+					return UserInputButtons.LeftStickButton;
+				case Buttons.RightStick:
+					return UserInputButtons.RightStickButton;
 				case Buttons.LeftTrigger:
 					return UserInputButtons.LTrigger;
 				case Buttons.RightShoulder:
@@ -1035,7 +1052,7 @@ namespace ZombieFighter
 			DebugTextManager.PrepText(StatsString, "WhiteParticle2", new EntityNameStruct("MojiFont", null), DebugText_Transl, DebugText_Size, DebugText_LetterSize, true, true, DebugText_Color);
 		}
 
-		protected override void OnExiting(System.Object sender, EventArgs args)
+		protected override void OnExiting(System.Object sender, ExitingEventArgs args)
 		{
 			if (GameException != null)
 				return;

@@ -31,6 +31,7 @@ namespace ZombieFighter
         public bool LoggedOut;
 
 		VibroPriority VibroPriority;
+		int VibroID = -1;
 		float LastLow = 0.0f;
 		float LastHigh = 0.0f;
 
@@ -172,7 +173,7 @@ namespace ZombieFighter
 		/// An incoming rumble is dropped only if one is still running with a strictly higher
 		/// priority; equal priority replaces it and restarts the timer.
 		/// </summary>
-		public void Vibrate(VibroClass VibroClass)
+		public void Vibrate(VibroClass VibroClass, int VibroID)
 		{
 			if ((VibroTimer > 0))
 			{
@@ -211,11 +212,24 @@ namespace ZombieFighter
 			}
 
 			VibroPriority = VibroClass.Priority;
+			this.VibroID = VibroID;
 			// Duration is in the same seconds that Animate counts down.
 			VibroTimer = VibroClass.Duration;
 			LastLow = VibroClass.Low;
 			LastHigh = VibroClass.High;
 			GamePad.SetVibration(PlayerIndex, VibroClass.Low, VibroClass.High);
+		}
+
+		/// <summary>
+		/// Stops the running rumble only if it is the one started under VibroID.
+		/// </summary>
+		public void KillVibrate(int VibroID)
+		{
+			if (VibroTimer >= 0 && this.VibroID == VibroID)
+			{
+				VibroTimer = -1;
+				GamePad.SetVibration(PlayerIndex, 0, 0);
+			}
 		}
 
 		public bool IsActive

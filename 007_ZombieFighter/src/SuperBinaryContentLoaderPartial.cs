@@ -67,7 +67,7 @@ namespace ZombieFighter
             {
                 // Names are stored with the root joined on and lowercased, so lookups must pass
                 // full lowercased paths under RootDirectory.
-                LoadedFiles.Add(Path.Combine(ContentManagerStack[0].RootDirectory, br.ReadString()).ToLower());
+                LoadedFiles.Add(Path.Combine(ContentManagerStack[0].RootDirectory, br.ReadString().Replace('\\', Path.DirectorySeparatorChar)).ToLower());
                 LoadedFileIndices.Add(br.ReadInt32());
                 LoadedFilesLengths.Add(br.ReadInt32());
             }
@@ -109,7 +109,7 @@ namespace ZombieFighter
 
         public bool FileIsValid(string Filename)
         {
-            Filename = Filename.ToLower();
+            Filename = Filename.ToLower().Replace('\\', Path.DirectorySeparatorChar);
 
             if (LoadedFiles.Contains(Filename))
                 return true;
@@ -212,7 +212,7 @@ namespace ZombieFighter
         {
             MyMemoryStream ms = null;
 
-            int Index = LoadedFiles.IndexOf(filename.ToLower());
+            int Index = LoadedFiles.IndexOf(filename.ToLower().Replace('\\', Path.DirectorySeparatorChar));
             if (Index < 0)
 			{
 				throw new Exception("Missing File : " + filename);
@@ -252,7 +252,7 @@ namespace ZombieFighter
 
             // Only this folder is searched; the map keys are full lowercased paths without
             // extension.
-            string TextureDirectory = Path.Combine(ContentManagerStack[0].RootDirectory, "Textures\\Standard");
+            string TextureDirectory = Path.Combine(ContentManagerStack[0].RootDirectory, "Textures", "Standard");
 
             string Ext = "_" + ISOlanguage.ToLower();
 
