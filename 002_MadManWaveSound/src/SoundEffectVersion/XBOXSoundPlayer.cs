@@ -214,6 +214,10 @@ namespace MadManWaveSound.SoundEffectVersion
         {
             LoadedSounds[SoundID].Pitch = Pitch;
         }
+        public void SetGlobalSoundOverride(int Index, bool GlobalSoundOverride)
+        {
+            LoadedSounds[Index].GlobalSoundOverride = GlobalSoundOverride;
+        }
 
         /// <summary>
         /// Removes the entry before invoking the callback. A callback that registers a new one for
@@ -388,6 +392,7 @@ namespace MadManWaveSound.SoundEffectVersion
         public SoundEffectWrapper SoundEffectWrapper;
         public SoundEffectInstance SoundEffectInstance;
         public PositionUpdateableSoundSource PhysSource;
+        public bool GlobalSoundOverride;
 
         private bool mute;
 
@@ -587,11 +592,11 @@ namespace MadManWaveSound.SoundEffectVersion
         #region Pause
         /// <summary>
         /// Marks only sounds that were playing. ResumePausedSounds then leaves alone any sound the
-        /// game paused itself.
+        /// game paused itself. Sounds marked with GlobalSoundOverride are never paused.
         /// </summary>
         public void Internal_Pause()
         {
-            if (!IsPlaying) return;
+            if (!IsPlaying || GlobalSoundOverride) return;
             internal_IsPaused = true;
             SoundEffectInstance.Pause();
         }

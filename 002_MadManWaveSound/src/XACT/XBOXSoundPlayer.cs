@@ -1,6 +1,7 @@
 #define RELEASE
 
 using System;
+using System.Collections.Generic;
 
 using Base3DWrappers;
 using Microsoft.Xna.Framework.Audio;
@@ -23,6 +24,7 @@ namespace MadManWaveSound.XACT
         string[] LevelWaveBankFiles;
         AudioListener Listener;
         ExtendableArray<SoundResource> LoadedSounds = new ExtendableArray<SoundResource>();
+        private bool mute;
 
         public XBOXSoundPlayer(string SettingsFile, string SoundBankFile, string[] WaveBankFiles, string[] StreamingWaveBankFiles, string[] LevelWaveBankFiles)
         {
@@ -117,6 +119,7 @@ namespace MadManWaveSound.XACT
 
         public void PlaySound(int SoundID, bool Looping, bool EnablePlayCheck)
         {
+            if (Mute) return;
             LoadedSounds[SoundID].Play(Looping, EnablePlayCheck);
             OnSoundFinished(SoundID);
         }
@@ -244,13 +247,42 @@ namespace MadManWaveSound.XACT
             LoadedSounds[SoundID].Pan = Pan;
         }
 
+        public void SetSoundPitch(int SoundID, float Pitch)
+        {
+            LoadedSounds[SoundID].Pitch = Pitch;
+        }
 
         /// <summary>
-        /// Always false, and there is no setter, so this player cannot be muted.
+        /// Setting the value stops every playing sound. While muted, PlaySound returns without
+        /// playing.
         /// </summary>
         public bool Mute
         {
-            get { return false; }
+            get { return mute; }
+            set
+            {
+                StopAllSounds();
+                mute = value;
+            }
+        }
+
+        /// <summary>
+        /// The cue names of the loaded sounds, each once.
+        /// </summary>
+        public string[] GetLoadedSounds()
+        {
+            List<string> Sounds = new List<string>();
+            lock (LoadedSounds)
+            {
+                for (int i = 0; i < LoadedSounds.Count; i++)
+                {
+                    if (LoadedSounds[i] != null && !Sounds.Contains(LoadedSounds[i].Name))
+                    {
+                        Sounds.Add(LoadedSounds[i].Name);
+                    }
+                }
+            }
+            return Sounds.ToArray();
         }
 
         /// <summary>
@@ -292,6 +324,7 @@ namespace MadManWaveSound.XACT
         private bool mute;
         bool IsPrepped;
         private float _Pan;
+        private float _Pitch;
         private bool EnablePlayCheck = true;
         private bool internal_IsPaused;
 
@@ -316,6 +349,18 @@ namespace MadManWaveSound.XACT
         {
             Init(SoundBank, SoundName);
             this.PhysSource = PhysSource;
+        }
+        /// <summary>
+        /// The position is not stored, so this behaves like the plain constructor.
+        /// </summary>
+        public SoundResource(SoundBank SoundBank, string SoundName, Vector3Class Position)
+        {
+            Init(SoundBank, SoundName);
+        }
+
+        public string Name
+        {
+            get { return SoundName; }
         }
 
         public void Dispose()
@@ -375,6 +420,7 @@ namespace MadManWaveSound.XACT
                 Cue = SoundBank.GetCue(SoundName);
             }
             Cue.SetVariable("Volume", _Volume);
+            if (_Pitch != 0) Cue.SetVariable("Pitch", _Pitch);
             if (Pan != 0)
             {
                 PanTest(Cue);
@@ -485,6 +531,25 @@ namespace MadManWaveSound.XACT
                 {
                     _Volume = value;
                     if (CurrentCue != null) CurrentCue.SetVariable("Volume", _Volume);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set through the cue variable "Pitch", as volume is; a cue gets it only when nonzero.
+        /// </summary>
+        public float Pitch
+        {
+            get
+            {
+                return _Pitch;
+            }
+            set
+            {
+                if (_Pitch != value)
+                {
+                    _Pitch = value;
+                    if (CurrentCue != null) CurrentCue.SetVariable("Pitch", _Pitch);
                 }
             }
         }
