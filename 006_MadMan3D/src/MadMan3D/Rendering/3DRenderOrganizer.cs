@@ -7,6 +7,7 @@ using MadMan3D.Rendering.DeviceManager;
 using MadMan3D.Rendering.DeviceManager.MadTextureManager;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadShaders;
+using CullMode = MadMan3D.Definitions.MadShaders.CullMode;
 using MadMan3D.Definitions;
 
 namespace MadMan3D.Rendering

@@ -1,6 +1,8 @@
 using Base3DWrappers;
 using MadMan3D.Definitions;
 using MadMan3D.Definitions.MadShaders;
+using CullMode = MadMan3D.Definitions.MadShaders.CullMode;
+using MadMesh = MadMan3D.Definitions.MadMesh;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Utilities;

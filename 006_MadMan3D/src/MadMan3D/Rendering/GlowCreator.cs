@@ -4,6 +4,7 @@ using Base3DWrappers;
 using MadMan3D.Definitions.MadCamera;
 using MadMan3D.Definitions.MadMesh;
 using MadMan3D.Definitions.MadShaders;
+using CullMode = MadMan3D.Definitions.MadShaders.CullMode;
 using MadMan3D.Definitions.MadLights;
 using MadMan3D.Rendering.DeviceManager.MadTextureManager;
 using Microsoft.Xna.Framework.Graphics;
@@ -113,10 +114,10 @@ namespace MadMan3D.Rendering
             // before the first blend.
             GlowBlurTexture = CreateRenderTargetTexture("_GlowBlurTexture1_" + CodeString,
                                                     GlowTextureSize.Width, GlowTextureSize.Height,
-                                                    1, GlowTargetFormat, BlackColor_LOGLUV);
+                                                    1, GlowTargetFormat, MadRendererBase.BlackColor_LOGLUV);
             LastGlowBlurTexture = CreateRenderTargetTexture("_GlowBlurTexture2_" + CodeString,
                                                     GlowTextureSize.Width, GlowTextureSize.Height,
-                                                    1, GlowTargetFormat, BlackColor_LOGLUV);
+                                                    1, GlowTargetFormat, MadRendererBase.BlackColor_LOGLUV);
 
             GlowShader = new ShaderInfo();
             GlowShader.CullMode = CullMode.None;
@@ -194,7 +195,7 @@ namespace MadMan3D.Rendering
             DeviceManager.Device.SetRenderTarget(3, null);
 
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(BlackColor_LOGLUV, 1);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor_LOGLUV, 1);
 
             DeviceManager.EffectManager[GlowShader.EffectID].SetValue("FinalSceneTexture",
                             MadRendererBase.QuickTex(SceneTexture));
@@ -213,7 +214,7 @@ namespace MadMan3D.Rendering
             DeviceManager.Device.SetRenderTarget(3, null);
 
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(BlackColor_LOGLUV, 1);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor_LOGLUV, 1);
 
             RenderGlowBlur(0);
 
@@ -228,7 +229,7 @@ namespace MadMan3D.Rendering
             DeviceManager.Device.SetRenderTarget(3, null);
 
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(BlackColor_LOGLUV, 1);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor_LOGLUV, 1);
 
             RenderGlowBlur(1);
 
@@ -238,7 +239,7 @@ namespace MadMan3D.Rendering
 
         private void RenderGlow()
         {
-            MadRendererBase.PostProcessRender(GlowShader, FullScreenRenderWorld);
+            MadRendererBase.PostProcessRender(GlowShader, MadRendererBase.FullScreenRenderWorld);
             GlowShader.WorldUpdate = false;
             GlowShader.TextureUpdate = false;
             GlowShader.AlphaUpdate = false;
@@ -268,7 +269,7 @@ namespace MadMan3D.Rendering
                 DeviceManager.EffectManager[GlowBlurShader.EffectID].SetValue("BlendWithLastPerSec",
                                                                                               -1f);
 
-                MadRendererBase.PostProcessRender(GlowBlurShader, FullScreenRenderWorld);
+                MadRendererBase.PostProcessRender(GlowBlurShader, MadRendererBase.FullScreenRenderWorld);
             }
             else
             {
@@ -293,7 +294,7 @@ namespace MadMan3D.Rendering
                     GlowTextureInitialized = true;
                 }
 
-                MadRendererBase.PostProcessRender(GlowBlurShader, FullScreenRenderWorld);
+                MadRendererBase.PostProcessRender(GlowBlurShader, MadRendererBase.FullScreenRenderWorld);
 
             }
 

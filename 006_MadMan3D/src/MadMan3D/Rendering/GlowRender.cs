@@ -55,7 +55,7 @@ namespace MadMan3D.Rendering
             
             
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1.0f);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1);
 
             // All textures are set before RedrawWithGlow so the post-process draw reads the
             // current frame.

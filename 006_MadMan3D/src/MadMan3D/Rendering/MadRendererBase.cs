@@ -24,7 +24,6 @@ using MadMan3D.Definitions.MadLights;
 using MadMan3D.Definitions.MadShaders;
 using MadMan3D.Definitions.MadCamera;
 using MadMan3D.Definitions.MadMesh;
-using MadMan3D.Definitions.MadBoneAnimation;
 using MadMan3D.Definitions.MadSplatter;
 using MadMan3D.Definitions.MadDepthBlur;
 using MadMan3D.Definitions.MadFog;
@@ -863,7 +862,8 @@ Post : {7}
             param.MultiSampleType = MultiSampleType.None;
 
 
-            GraphicsDevice theDev = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, DeviceType.Hardware, ViewPortHandle, param);
+            param.DeviceWindowHandle = ViewPortHandle;
+            GraphicsDevice theDev = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, param);
 
             Initialize(theDev, BinaryContentLoader, FileLoadingMode);
         }

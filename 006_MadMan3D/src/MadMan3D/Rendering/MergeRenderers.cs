@@ -1,4 +1,3 @@
-using Base3D;
 using MadMan3D.Definitions;
 
 using Microsoft.Xna.Framework;
@@ -6,6 +5,7 @@ using Base3DWrappers;
 using MadMan3D.Definitions.MadCamera;
 using MadMan3D.Definitions.MadMesh;
 using MadMan3D.Definitions.MadShaders;
+using CullMode = MadMan3D.Definitions.MadShaders.CullMode;
 using MadMan3D.Definitions.MadLights;
 using MadMan3D.Rendering.DeviceManager;
 using Microsoft.Xna.Framework.Graphics;
@@ -76,14 +76,14 @@ namespace MadMan3D.Rendering
             DeviceManager.Device.SetRenderTarget(3, null);
 
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(BlackColor, 1);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1);
 
             // Both textures are set on the effect before the draw, since PostProcessRender applies
             // the effect with whatever values it holds.
             DeviceManager.EffectManager[SceneMergeShader.EffectID].SetValue("AlphaTexture", MadRendererBase.QuickTex(AlphaTexture));
             DeviceManager.EffectManager[SceneMergeShader.EffectID].SetValue("SceneTexture", MadRendererBase.QuickTex(SceneTexture));
 
-            MadRendererBase.PostProcessRender(SceneMergeShader, FullScreenRenderWorld);
+            MadRendererBase.PostProcessRender(SceneMergeShader, MadRendererBase.FullScreenRenderWorld);
 
             // After the first draw the world, texture and alpha state stay unchanged, so later
             // frames skip resending them until OnReset raises the flags again.
@@ -158,7 +158,7 @@ namespace MadMan3D.Rendering
             DeviceManager.Device.SetRenderTarget(3, null);
 
             DeviceManager.BeginScene();
-            DeviceManager.ClearTargetAndZBuffer(BlackColor, 1);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1);
 
             DeviceManager.EffectManager[MSJaggyBlurerShader.EffectID].SetValue("SceneTexture", MadRendererBase.QuickTex(SceneTexture));
             DeviceManager.EffectManager[MSJaggyBlurerShader.EffectID].SetValue("IntensityThreshold", IntensityThreshold);
@@ -177,7 +177,7 @@ namespace MadMan3D.Rendering
         /// </summary>
         private void EdgeBlurRender()
         {
-            MadRendererBase.PostProcessRender(MSJaggyBlurerShader, FullScreenRenderWorld);
+            MadRendererBase.PostProcessRender(MSJaggyBlurerShader, MadRendererBase.FullScreenRenderWorld);
             MSJaggyBlurerShader.WorldUpdate = false;
             MSJaggyBlurerShader.TextureUpdate = false;
             MSJaggyBlurerShader.AlphaUpdate = false;

@@ -162,13 +162,13 @@ namespace MadMan3D.Rendering
         /// </summary>
         private void AvatarLightNormalize(Vector3Class LightColor, float Max, float Multiplier)
         {
-            LightColor.SetAs_Multiply(LightColor, Multiplier);
+            LightColor.SetAs_Multiply(LightColor, ref Multiplier);
             float lengthsq;
             Vector3Class.LengthSq(LightColor, out lengthsq);
             if (lengthsq > Max * Max)
             {
                 float factor = Max / FloatMath.Sqrt(lengthsq);
-                LightColor.SetAs_Multiply(LightColor, factor);
+                LightColor.SetAs_Multiply(LightColor, ref factor);
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace MadMan3D.Rendering
             }
             RenderMode = RenderModes.Post;
 
-            if (DebugRenderMode != DebugRenderModes.Off)
+            if (DebugRenderMode != DebugRenderModes.None)
                 DebugRender();
         }
 

@@ -2,6 +2,8 @@ using Base3DWrappers;
 using MadMan3D.Definitions;
 using Microsoft.Xna.Framework.Graphics;
 using MadMan3D.Definitions.MadShaders;
+using MadShaders = MadMan3D.Definitions.MadShaders;
+using MadMesh = MadMan3D.Definitions.MadMesh;
 
 namespace MadMan3D.Rendering
 {

@@ -90,7 +90,7 @@ namespace MadMan3D.Rendering
             
             DeviceManager.BeginScene();
             // Cleared to black with depth 1.0 before any shadow caster is drawn.
-            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1.0f);
+            DeviceManager.ClearTargetAndZBuffer(MadRendererBase.BlackColor, 1);
         }
 
         public void GetShadowMap(Vector3Class Result_ShadowLightPosition, Vector3Class Result_ShadowMapDimensions)

@@ -54,29 +54,29 @@ namespace MadMan3D.Rendering.MadMesh3D
             short offset = 0;
             // Base layout is position 12, normal 12, uv 8, giving a 32 byte stride before any
             // optional fields.
-            Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0));
+            Elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Position, 0));
             offset += 12;
-            Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0));
+            Elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0));
             offset += 12;
-            Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0));
+            Elements.Add(new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0));
             offset += 8;
 
             if (instanced == true)
             {
                 //an extra texture coordinate is used for texture offsets
-                Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 1));
+                Elements.Add(new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 1));
                 offset += 8;
             }
 
             if (HasTangent)
             {
-                Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Tangent, 0));
+                Elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.Tangent, 0));
                 offset += 16;
             }
 
             if (HasColor)
             {
-                Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Color, 0));
+                Elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Color, 0));
                 offset += 12;
             }
 
@@ -87,15 +87,15 @@ namespace MadMan3D.Rendering.MadMesh3D
                 // optional fields and Short4 indices has a stride of 32 + 8 + 16 = 56.
                 if (MeshData.BlendIndexAsFloat)
                 {
-                    Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.BlendIndices, 0));
+                    Elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.BlendIndices, 0));
                     offset += 16;
                 }
                 else
                 {
-                    Elements.Add(new VertexElement(0, offset, VertexElementFormat.Short4, VertexElementMethod.Default, VertexElementUsage.BlendIndices, 0));
+                    Elements.Add(new VertexElement(offset, VertexElementFormat.Short4, VertexElementUsage.BlendIndices, 0));
                     offset += 8;
                 }
-                Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.BlendWeight, 0));//4 bone weights
+                Elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 0));//4 bone weights
                 offset += 16;
             }
 
@@ -104,7 +104,7 @@ namespace MadMan3D.Rendering.MadMesh3D
             {
                 // Each blend shape adds another position at usage index 1, 2 and so on, 12 bytes
                 // apiece.
-                Elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, (byte)(a + 1)));
+                Elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Position, (byte)(a + 1)));
                 offset += 12;
             }
             if (VertexSize != offset)

@@ -27,30 +27,30 @@ namespace MadMan3D.Rendering.MadMesh3D
         {
             List<VertexElement> elements = new List<VertexElement>();
             short offset = 0;
-            elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0));
+            elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Position, 0));
             offset += 3 * 4;
-            elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0));
+            elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0));
             offset += 3 * 4;
-            elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0));
+            elements.Add(new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0));
             offset += 2 * 4;
-            if (instanced) { elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 1)); offset += 2 * 4; }
+            if (instanced) { elements.Add(new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 1)); offset += 2 * 4; }
             // Optional parts are detected from the first vertex only, so every vertex must carry
             // the same set of attributes.
-            if ((object)vertices[0].tangent != null) { elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Tangent, 0)); offset += 4 * 4; }
-            if (vertices[0].color != null) { elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Color, 0)); offset += 3 * 4; }
+            if ((object)vertices[0].tangent != null) { elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.Tangent, 0)); offset += 4 * 4; }
+            if (vertices[0].color != null) { elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Color, 0)); offset += 3 * 4; }
             if (vertices[0].bone_weights != null)
             {
                 // Short4 indices take 8 bytes where the float form takes 16, so this flag changes
                 // the stride.
-                if (MeshData.BlendIndexAsFloat) { elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.BlendIndices, 0)); offset += 4 * 4; }
-                else { elements.Add(new VertexElement(0, offset, VertexElementFormat.Short4, VertexElementMethod.Default, VertexElementUsage.BlendIndices, 0)); offset += 2 * 4; }
-                elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.BlendWeight, 0)); offset += 4 * 4;
+                if (MeshData.BlendIndexAsFloat) { elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.BlendIndices, 0)); offset += 4 * 4; }
+                else { elements.Add(new VertexElement(offset, VertexElementFormat.Short4, VertexElementUsage.BlendIndices, 0)); offset += 2 * 4; }
+                elements.Add(new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight, 0)); offset += 4 * 4;
             }
             // Each blend target adds one more position at usage index 1 and up; with two it adds
             // 24 bytes.
             for (int i = 0; i < BlendMeshCount; i++)
             {
-                elements.Add(new VertexElement(0, offset, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, (byte)(1 + i)));
+                elements.Add(new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Position, (byte)(1 + i)));
                 offset += 3 * 4;
             }
             final_mesh_vertex_byte_size = offset;

@@ -48,7 +48,49 @@ namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
         public int CloneEffect(StandardShaders Shader, int Clone, string Name)
         {
         		MadEffect ClonedEffect = new MadEffect(Name, this[Clone].Effect.Clone(_device));
-        		return InsertObject(ClonedEffect);
+        		int Index = InsertObject(ClonedEffect);
+        		CloneSources[Index] = Clone;
+        		return Index;
+        }
+
+        /// <summary>
+        /// The source each clone was made from, so ReloadEffects can clone it again.
+        /// </summary>
+        private System.Collections.Generic.Dictionary<int, int> CloneSources = new System.Collections.Generic.Dictionary<int, int>();
+
+        /// <summary>
+        /// Builds the effect's HLSL with ShaderConstructor. MonoGame compiles effects only ahead
+        /// of time (MGFX), so the text cannot become an Effect here.
+        /// </summary>
+        public int CreateEffect(StandardShaders Shader)
+        {
+            string[] ShaderText = MadMan3D.Rendering.Shaders.ShaderConstructor.CreateShaderText(Shader);
+            throw new System.NotSupportedException("MonoGame cannot compile the " + ShaderText.Length + " HLSL parts of " + Shader + " at run time; load it from XBoxEffects instead.");
+        }
+
+        /// <summary>
+        /// Reads every loaded standard effect again from its file, then makes each clone again from
+        /// its reloaded source; the indices stay the same.
+        /// </summary>
+        public void ReloadEffects()
+        {
+            for (int i = 0; i < Mad3DList.Count; i++)
+            {
+                MadEffect Loaded = (MadEffect)Mad3DList[i];
+                if (Loaded != null && !CloneSources.ContainsKey(i))
+                {
+                    Loaded.Effect.Dispose();
+                    Loaded.Effect = ReadEffect(Path.Combine(Path.Combine(BinaryContentLoader.RootDirectory, @"XBoxEffects"), Loaded.Name) + ".bin");
+                }
+            }
+            foreach (System.Collections.Generic.KeyValuePair<int, int> Clone in CloneSources)
+            {
+                if (Mad3DList[Clone.Key] != null)
+                {
+                    this[Clone.Key].Effect.Dispose();
+                    this[Clone.Key].Effect = this[Clone.Value].Effect.Clone();
+                }
+            }
         }
 
 
@@ -56,7 +98,13 @@ namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
         {
             if (_device == null)
                 throw new DeviceLostException();
-            
+
+            MadEffect x3d = new MadEffect(name, ReadEffect(effect_file));
+            return InsertObject(x3d);
+        }
+
+        private Effect ReadEffect(string effect_file)
+        {
             string TechniqueName = null;
             BinaryReader reader = BinaryContentLoader.LoadContent(effect_file);
             // File layout: a flag, an optional technique name when the flag is true, an Int32
@@ -69,15 +117,13 @@ namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
             int length = reader.ReadInt32();
             byte[] buffer = reader.ReadBytes(length);
             reader.Close();
-            Effect effect = new Effect(_device, buffer, CompilerOptions.None, StandardEffectPool);
+            Effect effect = new Effect(_device, buffer);
             // Without a stored technique the effect keeps its default current technique.
             if (TechniqueName != null)
             {
             		effect.CurrentTechnique = effect.Techniques[TechniqueName];
             }
-            
-            MadEffect x3d = new MadEffect(name, effect);
-            return InsertObject(x3d);
+            return effect;
         }
     }
 }

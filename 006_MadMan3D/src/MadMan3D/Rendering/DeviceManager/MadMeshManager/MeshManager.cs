@@ -5,7 +5,6 @@ using MadMan3D.Rendering.MadMesh3D;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
 using MadMan3D.Definitions.MadMesh;
-using MadMan3D.Rendering.SceneNode3D.Filters;
 using Vector3 = Base3DWrappers.Vector3Class;
 
 namespace MadMan3D.Rendering.DeviceManager.MadMeshManager

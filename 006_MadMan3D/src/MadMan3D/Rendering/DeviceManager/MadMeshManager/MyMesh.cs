@@ -37,7 +37,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadMeshManager
             while (VertexDeclaration == null)
                 try
                 {
-                    VertexDeclaration = new VertexDeclaration(device, VerticeFormat);
+                    VertexDeclaration = new VertexDeclaration(vertexStride, VerticeFormat);
                 }
                 catch (Exception)
                 {
@@ -46,18 +46,18 @@ namespace MadMan3D.Rendering.DeviceManager.MadMeshManager
 
             // Sized from the whole Vertices array, not from VerticesLength, so only part of the
             // buffer may receive data.
-            VertexBuffer = new VertexBuffer(device, Vertices.Length, BufferUsage.WriteOnly);
+            VertexBuffer = new VertexBuffer(device, VertexDeclaration, Vertices.Length / vertexStride, BufferUsage.WriteOnly);
             VertexBuffer.SetData<byte>(Vertices, VerticesOffset, VerticesLength);
             // Short indices win when both arrays are given; otherwise Indices_Int must be
             // non-null.
             if (Indices_Short != null)
             {
-                IndexBuffer = new IndexBuffer(device, InstanceCount * numFaces * 3 * 2, BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+                IndexBuffer = new IndexBuffer(device, IndexElementSize.SixteenBits, InstanceCount * numFaces * 3, BufferUsage.WriteOnly);
                 IndexBuffer.SetData<short>(Indices_Short, IndicesOffset, IndicesLength);
             }
             else
             {
-                IndexBuffer = new IndexBuffer(device, InstanceCount * numFaces * 3 * 4, BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
+                IndexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, InstanceCount * numFaces * 3, BufferUsage.WriteOnly);
                 IndexBuffer.SetData<int>(Indices_Int, IndicesOffset, IndicesLength);
             }
         }

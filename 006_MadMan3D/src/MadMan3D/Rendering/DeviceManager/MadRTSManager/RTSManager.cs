@@ -32,7 +32,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadRTSManager
 
             // One mip level and platform-default contents.
             Microsoft.Xna.Framework.Graphics.RenderTarget2D RenderToSurface
-            						= new RenderTarget2D(_device, width, height, 1, r_format, RenderTargetUsage.PlatformContents);
+            						= new RenderTarget2D(_device, width, height, false, r_format, d_format, 0, RenderTargetUsage.PlatformContents);
 
             DepthStencilBuffer DepthSurface = new DepthStencilBuffer(_device, width, height, d_format);
             MadRTS rts = new MadRTS(name, RenderToSurface, DepthSurface);

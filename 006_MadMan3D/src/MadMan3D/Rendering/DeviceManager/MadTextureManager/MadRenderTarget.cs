@@ -55,9 +55,8 @@ namespace MadMan3D.Rendering.DeviceManager.MadTextureManager
         		this.Width = Width;
         		this.Height = Height;
         		RenderTarget2D NewTarget = 
-								new RenderTarget2D(device, Width, Height, MipLevels, Format, 
-                            this.MultiSampleType, 
-                            this.MultiSampleQuality, 
+								new RenderTarget2D(device, Width, Height, MipLevels != 1, Format, DepthFormat.Depth24Stencil8, 
+                            (int)this.MultiSampleType, 
                             RenderTargetUsage.PlatformContents);
                             
             // The old target is disposed only after the new one exists, so a failed creation
@@ -109,43 +108,38 @@ namespace MadMan3D.Rendering.DeviceManager.MadTextureManager
             // multisampling; only the last failure is thrown.
             if (MadRendererBase.FlexibleRenderTargetCreation == false)
             {
-            		RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels, Format, 
-                            this.MultiSampleType, 
-                            this.MultiSampleQuality, 
+            		RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels != 1, Format, DepthFormat.Depth24Stencil8, 
+                            (int)this.MultiSampleType, 
                             RenderTargetUsage.PlatformContents);
             }
             else
             {
             		try 
             		{
-            				RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels, Format, 
-                            this.MultiSampleType, 
-                            this.MultiSampleQuality, 
+            				RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels != 1, Format, DepthFormat.Depth24Stencil8, 
+                            (int)this.MultiSampleType, 
                             RenderTargetUsage.PlatformContents);
             		}
             		catch (Exception)
             		{
             				try 
             				{
-            						RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels, SurfaceFormat.Color, 
-                            this.MultiSampleType, 
-                            this.MultiSampleQuality, 
+            						RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels != 1, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 
+                            (int)this.MultiSampleType, 
                             RenderTargetUsage.PlatformContents);
             				}
             				catch (Exception)
             				{
             						try 
             						{
-            								RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels, Format, 
-                            MultiSampleType.None, 
-                            0, 
+            								RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels != 1, Format, DepthFormat.Depth24Stencil8, 
+                            (int)MultiSampleType.None, 
                             RenderTargetUsage.PlatformContents);
             						}
             						catch (Exception)
             						{
-            								RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels, SurfaceFormat.Color, 
-                            MultiSampleType.None, 
-                            0, 
+            								RenderTarget = new RenderTarget2D(device, Width, Height, MipLevels != 1, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 
+                            (int)MultiSampleType.None, 
                             RenderTargetUsage.PlatformContents);
             						}
             				}

@@ -1,10 +1,9 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using EvteLor.BaseWrappers;
 using Base3DWrappers;
 using Microsoft.Xna.Framework;
 
-namespace EvteLor.Rendering.DeviceManager.MadEffectManager
+namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
 {
     internal class MadEffect : Mad3DObject
     {

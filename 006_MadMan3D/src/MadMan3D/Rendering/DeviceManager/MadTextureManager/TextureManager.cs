@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvteLor.BaseWrappers;
+using Base3DWrappers;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework;
 using System.IO;
-using EvteLor.Rendering.Utilities;
+using Utilities;
 
-namespace EvteLor.Rendering.DeviceManager.MadTextureManager
+namespace MadMan3D.Rendering.DeviceManager.MadTextureManager
 {
     //A Class to track textures.
 
