@@ -8,5 +8,6 @@ namespace GameObjects
         Low = 0,
         Mid = 1,
         High = 2,
+        Two = High,
     }
 }

@@ -52,7 +52,7 @@ namespace GameObjects
 
         public EntityNameStruct() { }
 
-        public EntityNameStruct(String Name, String SubPath)
+        public EntityNameStruct(String Name, String SubPath = null)
         {
             SetValue(Name, SubPath);
         }

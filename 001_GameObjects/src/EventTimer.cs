@@ -1,4 +1,3 @@
-using MadManSound;
 using Utilities;
 
 namespace GameObjects

@@ -1031,7 +1031,7 @@ namespace GameObjects
 
                 if (SceneNodes[Index].ItemType == GameItemTypes.PhysicsVolume && SceneNodes[Index].AsPhysicsEntity.PhysicsBody.IsBodyType(BodyTypes.AudioTracker))
                 {
-                    Vector3Class.DistanceSq(Position, SceneNodes[Index].Position,ref CurrentDistance_Sq);
+                    Vector3Class.DistanceSq(Position, SceneNodes[Index].Position,out CurrentDistance_Sq);
 
                     if (CurrentDistance_Sq < BestDistance_Sq)
                     {

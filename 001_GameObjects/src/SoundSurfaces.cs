@@ -10,6 +10,7 @@ namespace GameObjects
         Dirt = 2,
         Wet = 3,
         Wood = 4,
-        Metal = 5
+        Metal = 5,
+        None = Undefined
     }
 }

@@ -57,7 +57,7 @@ namespace GameObjects
             }
         }
 
-        public void Play(bool Loop)
+        public void Play(bool Loop = false)
         {
             Play(Loop, false);
         }

@@ -8,5 +8,8 @@ namespace GameObjects
         Low = 0,
         Mid = 1,
         High = 2,
+        Immediate = 3,
+        BallHit = Mid,
+        Spike = High,
     }
 }

@@ -15,7 +15,7 @@ namespace GameObjects.Camera
 
     public class CameraContainer : GameObject
     {
-        public enum CameraInfoMotionTypes { PhysicsMove, InstantMove, TimedMove }
+        public enum CameraInfoMotionTypes { PhysicsMove, InstantMove, TimedMove, Timed = TimedMove }
 
         public static float FOVPerSecond = 1.0f;
         public static float ZFarPerSecond = 100f;
@@ -117,7 +117,7 @@ namespace GameObjects.Camera
             CameraInfo.SetDirectionVector(tempV);
 
             float temp = 0;
-            Vector3Class.DistanceSq(CameraInfo.Position, Timed_Position_1, ref temp);
+            Vector3Class.DistanceSq(CameraInfo.Position, Timed_Position_1, out temp);
             // Tiny leftover distances are treated as arrival, so callers checking
             // DistanceToTargetSqrd for zero can see the glide finish.
             if (temp < 0.0001f) temp = 0;
@@ -253,7 +253,7 @@ namespace GameObjects.Camera
             // rad/s. If the distance is zero this divides by zero.
             if (SetRotFromVel)
             {
-                Vector3Class.Distance(CameraInfo.Position, TargetCameraInfo.Position, ref temp);
+                Vector3Class.Distance(CameraInfo.Position, TargetCameraInfo.Position, out temp);
                 temp2 = temp / MaxSpeed;
                 RotationStep_Horizantal = Utilities.Rotation.FindMinimumDifference(TargetCameraInfo.RotationHorizantal, CameraInfo.RotationHorizantal) / temp2;
                 RotationStep_Vertical = Utilities.Rotation.FindMinimumDifference(TargetCameraInfo.RotationVertical, CameraInfo.RotationVertical) / temp2;
@@ -268,6 +268,20 @@ namespace GameObjects.Camera
             Timed_Position_0.SetValue(CameraInfo.Position);
             Timed_Position_1.SetValue(TargetCameraInfo.Position);
             Update = true;
+        }
+
+        CameraInfo ContinuousInfo = new CameraInfo();
+
+        /// <summary>
+        /// Same as the CameraInfo overload, but sets only position and look-at target; view
+        /// settings such as FOV keep their goal values.
+        /// </summary>
+        public void SetInfo_Continuous(Vector3Class Destination, Vector3Class Target, Vector3Class GoalVelocity, Guid ID, bool HoldDirection)
+        {
+            ContinuousInfo.CloneFrom(TargetCameraInfo);
+            ContinuousInfo.SetPosition(Destination);
+            ContinuousInfo.SetTarget(Target);
+            SetInfo_Continuous(ContinuousInfo, ID, GoalVelocity, HoldDirection);
         }
 
         public bool IsActive
@@ -380,13 +394,13 @@ namespace GameObjects.Camera
             GoalVelocityDelta.SetAs_Subtract(TargetCameraInfo.Position, CameraInfo.Position);
             float Vvel = 0;
             float temp2 = 0;
-            Vector3Class.LengthSq(GoalVelocityDelta, ref temp2);
+            Vector3Class.LengthSq(GoalVelocityDelta, out temp2);
             GoalVelocityDelta.Normalize();
             ((RigidBody)physicsBody).GetVelocity(tempV);
 
             float dotSpeed = 0;
 
-            Vector3Class.Dot(tempV, GoalVelocityDelta, ref dotSpeed);
+            Vector3Class.Dot(tempV, GoalVelocityDelta, out dotSpeed);
 
 
             // Counts as arrived when the remaining distance is tiny or the current speed toward
@@ -419,7 +433,7 @@ namespace GameObjects.Camera
             // The caller's GoalVelocity is added on top. The total is clamped to MaxSpeed before
             // being turned into a velocity error.
             GoalVelocityDelta.SetAs_Add(GoalVelocityDelta, GoalVelocity);
-            Vector3Class.LengthSq(GoalVelocityDelta, ref Vvel);
+            Vector3Class.LengthSq(GoalVelocityDelta, out Vvel);
             if (Vvel > MaxSpeed * MaxSpeed)
             {
                 GoalVelocityDelta.Normalize();
@@ -731,7 +745,7 @@ namespace GameObjects.Camera
             tempV.Y += verticalOffset;
             float t2 = 0;
 
-            Vector3Class.Distance(CameraInfo.Position, CameraInfo.Target, ref t2);
+            Vector3Class.Distance(CameraInfo.Position, CameraInfo.Target, out t2);
             tempV.SetAs_Multiply(tempV, ref t2);
             tempV.SetAs_Add(tempV, CameraInfo.Target);
             CameraInfo.SetTarget(tempV);

@@ -11,19 +11,6 @@ using Utilities;
 
 namespace GameObjects.Entity
 {
-    public enum GameItemTypes
-    {
-        Null,
-        PhysicsVolume,
-        Light,
-        RigidBody,
-        ParticleMachine,
-        SkyBox,
-        AnimatedBody,
-        ReflectionPlane,
-        SplatterEntity
-
-    }
     /// <summary>
     /// Base for every scene object: naming, load counting, parent links, connections and the
     /// per-frame hooks.

@@ -1,5 +1,4 @@
 using Base3DWrappers;
-using MadMan3D.Definitions.Core;
 using MadMan3D.Definitions.MadShaders;
 using MadMan3DPhysics.Primitives;
 

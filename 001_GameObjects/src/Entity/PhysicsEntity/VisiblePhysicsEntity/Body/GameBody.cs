@@ -472,5 +472,13 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body
             }
             return true;
         }
+
+        /// <summary>
+        /// Bodies with their own shaders (rigid and animated) switch them to the image warp pass;
+        /// a body without one draws nothing to warp.
+        /// </summary>
+        public virtual void SetAsImageWarp(float Warp, float Blend, float Brightness)
+        {
+        }
     }
 }

@@ -7,8 +7,6 @@ using MadMan3D.Definitions;
 using MadMan3D.Definitions.MadShaders;
 using MadMan3D.Definitions.MadMesh;
 using MadMan3D.Definitions.MadLights;
-using MadMan3D.Definitions.MadRenderTarget;
-using MadMan3D.Definitions.MadMatrix;
 using MadMan3D.Definitions.MadCamera;
 
 using Microsoft.Xna.Framework.Graphics;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using MadMan3DPhysics;
 using MadMan3DPhysics.Primitives;
-using MadMan3D.Definitions.EngineRegistry;
 using MadMan3D.Definitions.MadParticles;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadShaders;

@@ -5,8 +5,6 @@ using DrawLevel = MadMan3D.Definitions.MadShaders.DrawOrder;
 using MadMan3D.Definitions.MadCamera;
 using MadMan3D.Definitions.MadMesh;
 using MadMan3D.Definitions.MadShaders;
-using MadMan3D.Loading;
-using MadMan3D.RenderableTypes;
 using MadMan3DPhysics;
 using Utilities;
 using XNA = Microsoft.Xna.Framework;

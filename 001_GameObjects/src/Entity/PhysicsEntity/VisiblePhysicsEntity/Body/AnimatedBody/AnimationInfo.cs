@@ -10,7 +10,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
     /// </summary>
     public class AnimationInfo
     {
-        private const Boolean DefaultKillFG = true;
+        internal const Boolean DefaultKillFG = true;
 
         public EntityNameStruct Animation;
 
@@ -42,7 +42,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             }
         }
 
-        public AnimationInfo(EntityNameStruct Animation, Single StartOffset, Single EndOffset, Single SpeedTweak)
+        public AnimationInfo(EntityNameStruct Animation, Single StartOffset = 0, Single EndOffset = 0, Single SpeedTweak = 1)
         {
             this.Animation = Animation;
             this.StartOffset = StartOffset;

@@ -14,6 +14,16 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         Shocked,
         Sleeping,
         Yawning,
-        RaisedEyebrow
+        RaisedEyebrow,
+        Joy1,
+        PWND,
+        Relax,
+        Teeth,
+        XTend,
+        Snarl1,
+        Snarl2,
+        Snarl3,
+        Snarl4,
+        Normal = Neutral
     }
 }

@@ -8,7 +8,6 @@ using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Se
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Controller;
 using System.IO;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Structure;
-using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Serial.Compressed;
 using MadMan3DPhysics.Primitives;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Light;
 using Utilities;
@@ -23,7 +22,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
     {
         #region Declarations
 
-        public enum AvatarHeightModes { AdjustAvatar, AdjustInstrument }
+        public enum AvatarHeightModes { AdjustAvatar, AdjustInstrument, ModelHeight = AdjustAvatar, ConnectsHeight = AdjustInstrument }
         public AvatarHeightModes AvatarHeightMode = AvatarHeightModes.AdjustInstrument;
 
         private static MatrixClass AvatarRenderM = MatrixClass.Create();
@@ -163,7 +162,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                     bool Nominal = AlwaysUpdateShader;
                     // Bodies with mass, connected bodies and shared-effect bodies always request a
                     // world update; otherwise AlwaysUpdateShader decides.
-                    bool NewWorldUpdate = (((RigidBody)PhysicsBody).Mass > 0 || IsConnected || ShareEffects) ? true : Nominal;
+                    bool NewWorldUpdate = (((MadMan3DPhysics.RigidBody)PhysicsBody).Mass > 0 || IsConnected || ShareEffects) ? true : Nominal;
                     // The shader's world flag is only written when the new value matches the
                     // previous frame's, so a change must hold for two consecutive draws before it
                     // reaches the shader; the first differing frame just records the new value.
@@ -234,7 +233,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                 AvatarOverride.SetDebugBone(SelectedBone);
             
             tempM.SetAs_Multiply(MeshTransform, NonScaledTransform);
-            tempV.SetAs_Subtract(((RigidBody)PhysicsBody).AABB_max, ((RigidBody)PhysicsBody).AABB_min);
+            tempV.SetAs_Subtract(((MadMan3DPhysics.RigidBody)PhysicsBody).AABB_max, ((MadMan3DPhysics.RigidBody)PhysicsBody).AABB_min);
             // The bones are drawn at a thirtieth of the largest AABB extent. Example: an extent of
             // 3 gives a length of 0.1.
             float Max = Math.Max(tempV.X, Math.Max(tempV.Y, tempV.Z));
@@ -322,7 +321,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             // The AABB is rebuilt once after all primitives have moved, and only if at least one
             // moved.
             if (physicsAABBUpdate)
-                ((RigidBody)PhysicsBody).GenerateAABB(); 
+                ((MadMan3DPhysics.RigidBody)PhysicsBody).GenerateAABB(); 
 
             //Relieve the stress of Normal Maps by translating down temporarily...
             GlobalTempValues.AnimateThread.TempMatrix_1.SetAs_Identity();
@@ -395,7 +394,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             AniController.LoadAnimation(AnimationName);
         }
 
-        public void LoadBackgroundAnimation(AnimationInfo Info, float ToBGMergeTime, bool KillFG)
+        public void LoadBackgroundAnimation(AnimationInfo Info, float ToBGMergeTime, bool KillFG = AnimationInfo.DefaultKillFG)
         {
             AniController.ReplaceBackupAnimationSet(Info, ToBGMergeTime, null, null, KillFG, false);
         }
@@ -424,6 +423,14 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             SingleTimeEventWrap[0] = TimeEvent;
             SingleEventTimeWrap[0] = EventTime;
             AniController.SetForegroundAnimationSet(Info, ToFGMergeTime, FromFGMergeTime, SingleTimeEventWrap, SingleEventTimeWrap, false);
+        }
+        /// <summary>
+        /// The event fires when the clip ends: no play time passes float.MaxValue, and the
+        /// controller fires the events left over once the clip is done.
+        /// </summary>
+        public void LoadForegroundAnimation(AnimationInfo Info, float ToFGMergeTime, float FromFGMergeTime, AnimationTimeDelegateF TimeEvent)
+        {
+            LoadForegroundAnimation(Info, ToFGMergeTime, FromFGMergeTime, TimeEvent, float.MaxValue);
         }
         public void LoadForegroundAnimation(AnimationInfo Info, float ToFGMergeTime, float FromFGMergeTime, List<AnimationTimeDelegateF> TimeEvent, List<float> EventTime)
         {
@@ -644,7 +651,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             {
                 // The result arrays hold four entries, so the active light list must not exceed
                 // four items or this indexing goes past the end.
-                LightIntersections_Local[i] = lights[i].IntersectionTest(((RigidBody)PhysicsBody).AABB_min, ((RigidBody)PhysicsBody).AABB_max);
+                LightIntersections_Local[i] = lights[i].IntersectionTest(((MadMan3DPhysics.RigidBody)PhysicsBody).AABB_min, ((MadMan3DPhysics.RigidBody)PhysicsBody).AABB_max);
                 if (LightIntersections_Local[i])
                 {
                     LightIntersectionIndices_Local[LightIntersectionCount_Local] = i;
@@ -803,7 +810,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
         #region MORE SII 
 
-        public string DamageSphereSearch(Body PhysicsBody)
+        public string DamageSphereSearch(MadMan3DPhysics.Body PhysicsBody)
         {
             for (int i = 0; i < DamageSpheres.Length; ++i)
                 if (DamageSpheres[i] == PhysicsBody)
@@ -813,7 +820,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         /// <summary>
         /// Throws when no damage sphere has that name; DamageSphereSearch returns null instead.
         /// </summary>
-        public Body GetDamageSphere(string Name)
+        public MadMan3DPhysics.Body GetDamageSphere(string Name)
         {
             for(int i = 0; i < DamageSphereNames.Length; ++i)
                 if(DamageSphereNames[i] == Name)
@@ -821,7 +828,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             throw new Exception("Bad Damage Sphere Name : " + Name);            
         }
 
-        public Body[] DebugDamageSpheres
+        public MadMan3DPhysics.Body[] DebugDamageSpheres
         {
             get { return DamageSpheres; }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using MadMan3D.Definitions;
-using MadMan3D.Definitions.MadTransformations;
 using Base3DWrappers;
 
 namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody.Structure

@@ -154,7 +154,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             transTemp.SetAs_Subtract(transTemp, NeoTranslation);                      // now it holds the error
 
             float checkTrans = 0;
-            Vector3Class.Length(transTemp, ref checkTrans);
+            Vector3Class.Length(transTemp, out checkTrans);
 
             if (checkTrans > distThreshold)
             {
@@ -172,7 +172,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             // angle.
             rotTemp.SetAs_Subtract(rotTemp, NeoRotation);                         // now it holds the error
 
-            QuaternionClass.LengthSq(rotTemp, ref checkTrans);
+            QuaternionClass.LengthSq(rotTemp, out checkTrans);
             checkTrans = FloatMath.Sqrt(checkTrans);
 
             if (checkTrans > angleThreshold)
