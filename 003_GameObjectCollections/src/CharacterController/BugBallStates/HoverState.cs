@@ -53,9 +53,9 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 
             this.BurstTimer = 0;
 
-            ((BugCharacter)Character).BeginHoverPM();
+            ((Bug)Character).BeginHoverPM();
 
-            ((BugCharacter)Character).BeginHoverVibrate(HoverTime);
+            ((Bug)Character).BeginHoverVibrate(HoverTime);
 
             // Picks one of the five sounds at random. It is stored so exit stops the same one that
             // was started.
@@ -68,8 +68,8 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         {
             base.OnStateExit();
 
-            ((BugCharacter)Character).EndHoverPM();
-            ((BugCharacter)Character).EndHoverVibrate();
+            ((Bug)Character).EndHoverPM();
+            ((Bug)Character).EndHoverVibrate();
 
             tempV.SetValue(0, -10, 0);
             this.Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
@@ -87,7 +87,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         {
             base.Animate(SecondsElapsed, AnalogStick_L, AnalogStick_R, LTrigger, RTrigger);
 
-            BugCharacter fbCharacter = (BugCharacter)this.Character;
+            Bug fbCharacter = (Bug)this.Character;
             // Landing is checked first, so touching the ground ends the hover even with time left.
             if (fbCharacter.isOnGround)
             {
