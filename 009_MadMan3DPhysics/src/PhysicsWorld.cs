@@ -197,7 +197,7 @@ namespace MadMan3DPhysics
             List<Body> Solid = new List<Body>();
             foreach (Body B in Live)
             {
-                if (B.Enabled && !B.EmptyOverride && B.ActivePrimitives.Count > 0) Solid.Add(B);
+                if (B.Enabled && !B.Disposed && !B.EmptyOverride && B.ActivePrimitives.Count > 0) Solid.Add(B);
             }
             Solid.Sort((A, B) => A.AABB_min.X.CompareTo(B.AABB_min.X));
             for (int i = 0; i < Solid.Count; i++)
@@ -227,7 +227,9 @@ namespace MadMan3DPhysics
                 Pairs.Remove(Key);
             }
 
-            foreach (SynchronizedCollisionInfo Event in Events)
+            SynchronizedCollisionInfo[] Batch = Events.ToArray();
+            Events.Clear();
+            foreach (SynchronizedCollisionInfo Event in Batch)
             {
                 if (Callback == null)
                 {
@@ -243,7 +245,6 @@ namespace MadMan3DPhysics
                     }
                 }
             }
-            Events.Clear();
         }
 
         private static bool ShouldTest(Body A, Body B)
