@@ -139,5 +139,29 @@ namespace ZombieFighter.Tests.Physics
             Assert.Same(Falling, Lock.Striker);
             Assert.True(Lock.ClosingSpeed < -5);
         }
+    
+        [Fact]
+        public void BodyReadBackFromItsWrittenFormKeepsShapePoseAndFilters()
+        {
+            PhysicsWorld World = new PhysicsWorld();
+            MatrixClass Turned = MatrixClass.CreateFromIdentity();
+            Turned.SetAs_RotationY(0.5f);
+            Body Written = new Body(World, null, new Cone_Geometry(Turned, Vector3Class.Create(0, 1, 0), 0.5f, 2), 3);
+            Written.SetPosition(Vector3Class.Create(4, 5, 6));
+            Written.SetBodyType(BodyTypes.Terrain, BodyTypes.Rigid);
+            Written.CollidableBodyTypes.Clear();
+            Written.CollidableBodyTypes.Add(BodyTypes.Player);
+            System.IO.MemoryStream Stream = new System.IO.MemoryStream();
+            Written.Write(new System.IO.BinaryWriter(Stream));
+            Stream.Position = 0;
+
+            Body Read = new Body(World, null, new System.IO.BinaryReader(Stream), null);
+            Assert.Equal(Stream.Length, Stream.Position);
+            Assert.Equal(3, Read.Mass);
+            Assert.True(Read.IsBodyType(BodyTypes.Rigid) && !Read.IsBodyType(BodyTypes.None));
+            Assert.Equal(PrimitiveTypes.Cone, Read.DebugPrimitives[0].Type);
+            Assert.Equal(Written.AABB_min.BaseVector, Read.AABB_min.BaseVector);
+            Assert.Equal(Written.AABB_max.BaseVector, Read.AABB_max.BaseVector);
+        }
     }
 }
