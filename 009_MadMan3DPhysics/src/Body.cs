@@ -34,12 +34,19 @@ namespace MadMan3DPhysics
         /// </summary>
         public bool AlwaysCheckForCollisions;
         public bool DontCollideWithSameTopLevelParent;
+        /// <summary>
+        /// Kept for its setters; the world knows nothing of what the camera sees, so it is not
+        /// applied.
+        /// </summary>
         public bool OnlyCollideWithVisible;
         /// <summary>
         /// Collides as its bounding box.
         /// </summary>
         public bool CollideOOBBOnly;
         public bool RayCastEnabled;
+        /// <summary>
+        /// Read by the game's movement code; contacts here apply no friction of their own.
+        /// </summary>
         public float Friction = 1;
         public float Elasticity;
         public readonly CollidableTypes CollidableBodyTypes = new CollidableTypes();

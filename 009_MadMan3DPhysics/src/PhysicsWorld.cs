@@ -60,6 +60,7 @@ namespace MadMan3DPhysics
     /// pairs, pushes apart those that push each other and reports Begin, Active and End per pair
     /// for pairs where either body reports collisions. A pair is tested when one of its bodies
     /// moves or always checks, and either body's CollidableBodyTypes takes a type of the other.
+    /// Body1 of a pair is the body made first.
     /// </summary>
     public class PhysicsWorld
     {

@@ -35,6 +35,9 @@ namespace MadMan3DPhysics
 
         public float MaxSpeed = float.MaxValue;
         public bool DisableRotation;
+        /// <summary>
+        /// Bodies never sleep here, so this only records the wish.
+        /// </summary>
         public bool canSleep = true;
         public bool Frozen;
 
