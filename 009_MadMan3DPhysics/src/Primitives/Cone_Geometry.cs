@@ -1,3 +1,4 @@
+// Cones collide and are picked by their bounding box, not by the exact cone.
 using System.IO;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadMesh;

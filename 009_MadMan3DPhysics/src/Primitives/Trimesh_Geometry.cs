@@ -1,3 +1,4 @@
+// Triangle meshes collide and are picked by their bounding box, not by their triangles.
 using System.IO;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadMesh;
