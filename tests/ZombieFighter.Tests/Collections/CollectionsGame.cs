@@ -8,6 +8,7 @@ using GameObjects.Connections;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBody;
 using MadMan3D.Definitions;
 using MadMan3D.Definitions.MadCamera;
+using MadMan3D.Definitions.MadShaders;
 using MadMan3DPhysics;
 using MadMan3DPhysics.Primitives;
 using MadManWaveSound;
@@ -21,7 +22,7 @@ namespace ZombieFighter.Tests.Collections
     /// </summary>
     public class CollectionsGame : BinaryContentLoaderInterface
     {
-        public HashSet<string> Files = new HashSet<string>();
+        public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public List<string> Played = new List<string>();
         public GameInstance GameInstance;
 
@@ -32,32 +33,52 @@ namespace ZombieFighter.Tests.Collections
             GameInstance = new GameInstance(DispatchProxy.Create<RenderControllerInterface, NullRenderer>(), new PhysicsWorld(), Sound, this, null, null);
         }
 
-        public BinaryReader LoadContent(string filename) { throw new FileNotFoundException(filename); }
+        public BinaryReader LoadContent(string filename) { return new BinaryReader(new MemoryStream(Files[filename])); }
         public string RootDirectory { get { return "Content"; } }
         public T Load<T>(string filename) { throw new NotSupportedException(); }
-        public bool FileIsValid(string Filename) { return Files.Contains(Filename); }
+        public bool FileIsValid(string Filename) { return Files.ContainsKey(Filename); }
         public bool MeshByteLoad { get { return false; } }
 
         public EntityNameStruct Sound(string Name)
         {
             EntityNameStruct SoundName = new EntityNameStruct(Name, "test");
-            Files.Add(SoundName.GetFile(GameInstance, GameItemTypes.Sound));
+            Files[SoundName.GetFile(GameInstance, GameItemTypes.Sound)] = new byte[0];
             return SoundName;
         }
 
         /// <summary>
-        /// An animated body with one bone and a "Head" connection, read from the bytes a body file
-        /// holds.
+        /// What every body file starts with: a sphere of radius 0.5 and mass 1 with a "Head"
+        /// connection, no collision primitives or damage spheres.
         /// </summary>
-        public GameAnimatedBody AnimatedBody(string Name)
+        BinaryWriter BodyFile(MemoryStream Stream)
         {
-            MemoryStream Stream = new MemoryStream();
             BinaryWriter Writer = new BinaryWriter(Stream);
             Writer.Write(false);
             new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 1).Write(Writer);
             Writer.Write(1); Writer.Write(true); new ConnectionSphere("Head", 0.1f, null).Write(Writer);
             Writer.Write(false); SerialUtilities.Write(Writer, MatrixClass.CreateFromIdentity());
             Writer.Write(0); Writer.Write(0); Writer.Write(false); Writer.Write(false);
+            return Writer;
+        }
+
+        public EntityNameStruct RigidBodyFile(string Name)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter Writer = BodyFile(Stream);
+            new ShaderInfo().Write(Writer);
+            Writer.Write(false); Writer.Write((byte)0);
+            EntityNameStruct ItemName = new EntityNameStruct(Name, "test");
+            Files[ItemName.GetFile(GameInstance, GameItemTypes.RigidBody)] = Stream.ToArray();
+            return ItemName;
+        }
+
+        /// <summary>
+        /// An animated body with one bone, read from the bytes a body file holds.
+        /// </summary>
+        public GameAnimatedBody AnimatedBody(string Name)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter Writer = BodyFile(Stream);
             Writer.Write(1); Writer.Write(true);
             Writer.Write(-1); Writer.Write(-1); Writer.Write(-1); Writer.Write(0); Writer.Write(0); Writer.Write(false);
             SerialUtilities.Write(Writer, new int[0]); Writer.Write(0); SerialUtilities.Write(Writer, new int[0]);
