@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Base3DWrappers;
 using MadMan3D.Definitions.MadCamera;
