@@ -47,6 +47,17 @@ namespace ZombieFighter.Tests.Collections
         }
 
         /// <summary>
+        /// A one-second clip with one bone slot and no keys.
+        /// </summary>
+        public void AnimationFile(string Name, string SubPath)
+        {
+            MemoryStream Stream = new MemoryStream();
+            BinaryWriter Writer = new BinaryWriter(Stream);
+            Writer.Write(Name); Writer.Write(1f); Writer.Write(1); Writer.Write(false);
+            Files[new EntityNameStruct(Name, SubPath).GetFile(GameInstance, GameItemTypes.Animation)] = Stream.ToArray();
+        }
+
+        /// <summary>
         /// What every body file starts with: a sphere of radius 0.5 and mass 1 with a "Head"
         /// connection, no collision primitives or damage spheres.
         /// </summary>
