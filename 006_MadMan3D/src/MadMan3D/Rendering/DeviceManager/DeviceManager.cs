@@ -58,9 +58,9 @@ namespace MadMan3D.Rendering.DeviceManager
         {
             this.BinaryContentLoader = BinaryContentLoader;
 
-            EffectManager = new MadEffectManager.EffectManager(ContentDirectory + "\\Effects");
-            MeshManager = new MeshManager(ContentDirectory + "\\Meshes");
-            TextureManager = new TextureManager(ContentDirectory + "\\Textures", FilesFromFolder);
+            EffectManager = new MadEffectManager.EffectManager(System.IO.Path.Combine(ContentDirectory, "Effects"));
+            MeshManager = new MeshManager(System.IO.Path.Combine(ContentDirectory, "Meshes"));
+            TextureManager = new TextureManager(System.IO.Path.Combine(ContentDirectory, "Textures"), FilesFromFolder);
             RTSManager = new MadRTSManager.RTSManager();
             
 

@@ -77,7 +77,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadTextureManager
             // Example: with FileExtension "xnb", "rock" and Standard give "<content
             // dir>\Standard\rock.xnb". The fur lookups compare this string exactly against
             // Directory.GetFiles results, so separator and case must match.
-            return string.Format("{0}\\{1}.{2}", d, ObjectName, FileExtension);
+            return string.Format("{0}{3}{1}.{2}", d, ObjectName, FileExtension, Path.DirectorySeparatorChar);
         }
 
         public List<string> GetExistingObjects(TextureTypes Type)
