@@ -25,7 +25,7 @@ namespace GameObjectCollections.Attacks
 			NewGameObject.PhysicsBody.AffectedByOtherBodies = false;
 			NewGameObject.PhysicsBody.AffectOtherBodies = false;
 			NewGameObject.PhysicsBody.AlwaysCheckForCollisions = true;
-			NewGameObject.PhysicsBody.SetBodyType(BodyTypes.Attack);
+			NewGameObject.PhysicsBody.SetBodyType(BodyTypes.Damages);
 			NewGameObject.PhysicsBody.CollidableBodyTypes.Clear();
 			NewGameObject.PhysicsBody.CollidableBodyTypes.Add(BodyTypes.Character);
 			return NewGameObject;

@@ -58,14 +58,17 @@ namespace ZombieFighter.Tests.Collections
         }
 
         /// <summary>
-        /// What every body file starts with: a sphere of radius 0.5 and mass 1 with a "Head"
-        /// connection, no collision primitives or damage spheres.
+        /// What every body file starts with: a sphere of radius 0.5 and mass 1 that reports its
+        /// collisions, a "Head" connection, no collision primitives or damage spheres.
         /// </summary>
         BinaryWriter BodyFile(MemoryStream Stream)
         {
             BinaryWriter Writer = new BinaryWriter(Stream);
             Writer.Write(false);
-            new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 1).Write(Writer);
+            Body Shape = new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 1);
+            Shape.ReportCollisions = true;
+            Shape.Write(Writer);
+            Shape.Dispose(GameInstance.RenderController);
             Writer.Write(1); Writer.Write(true); new ConnectionSphere("Head", 0.1f, null).Write(Writer);
             Writer.Write(false); SerialUtilities.Write(Writer, MatrixClass.CreateFromIdentity());
             Writer.Write(0); Writer.Write(0); Writer.Write(false); Writer.Write(false);
