@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
-using MadMan3D.Definitions.MadBuffer;
 
 using MadMan3D.Definitions.MadShaders;
 

@@ -74,7 +74,7 @@ namespace GameMainLoop {
 			HelpShader.Effect = StandardShaders.AmbientOnly;
 			HelpShader.LightingOn = false;
 			HelpShader.MaterialStruct.Diffuse.SetAs_White();
-			HelpShader.MeshPrimitive = MadMesh.MadPrimitives.MESH;
+			HelpShader.MeshPrimitive = MadMan3D.Definitions.MadMesh.MadPrimitives.MESH;
 			HelpShader.Pass = 0;
 			HelpShader.ZBuffer = ZBuffer.On;
 			HelpShader.AlphaTest = 0f;

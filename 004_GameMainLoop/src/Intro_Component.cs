@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using MadMan3D.Definitions;
-using MadMan3D.Definitions.MadIO;
 using Utilities;
 using MadMan3DPhysics;
 using MadMan3D.Definitions.MadShaders;
@@ -453,6 +452,8 @@ namespace GameMainLoop
 			
 			// The loader thread starts now but stays idle until every video is done.
 			Thread LoadAvatarsThread = new Thread(new ThreadStart(this.LoadPlayerThread));
+			// A background thread, so that exiting during the intro does not wait on its loop.
+			LoadAvatarsThread.IsBackground = true;
 			LoadAvatarsThread.Start();
 		}
 		/// <summary>

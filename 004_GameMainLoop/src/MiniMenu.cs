@@ -5,6 +5,7 @@ using System.Linq;
 
 
 using MadMan3D.Definitions.MadShaders;
+using MadShaders = MadMan3D.Definitions.MadShaders;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Base3DWrappers;

@@ -6,9 +6,7 @@ using Base3DWrappers;
 using MadMan3DPhysics;
 using GameObjectCollections;
 using GameObjectCollections.CharacterController;
-using MadMan3D.Definitions.CameraInformation;
 using MadMan3D.Definitions.MadShaders;
-using MadMan3D.Definitions.MadMesh.Bounding;
 using Utilities;
 using Microsoft.Xna.Framework;
 

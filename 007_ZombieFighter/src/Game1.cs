@@ -39,7 +39,6 @@ using Utilities;
 
 #region jelly stuff
 using MadMan3D.Definitions;
-using MadMan3DPhysics.Filtering;
 #endregion
 using System.Threading;
 
@@ -126,11 +125,9 @@ namespace ZombieFighter
 		public static int DebugModeIndex = 0;
 		#region Debug Modes
 		public static MadRendererBase.DebugRenderModes[] DebugModes = {
-			MadRendererBase.DebugRenderModes.BasicShader, 
-			MadRendererBase.DebugRenderModes.Normals,
-			MadRendererBase.DebugRenderModes.Colors,
-			MadRendererBase.DebugRenderModes.Shadows,
-			MadRendererBase.DebugRenderModes.BumpTexture
+			MadRendererBase.DebugRenderModes.Normal,
+			MadRendererBase.DebugRenderModes.Diffuse,
+			MadRendererBase.DebugRenderModes.ShadowMap
 		};
 		#endregion
 
