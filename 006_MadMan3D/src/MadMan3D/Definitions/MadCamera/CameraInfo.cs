@@ -8,8 +8,8 @@ namespace MadMan3D.Definitions.MadCamera
     /// <summary>
     /// A view: position, look direction and target, field of view, aspect ratio and depth planes.
     /// Finalizio builds the view and projection from them; the matrices are also brought up to
-    /// date whenever they are read after a change. The rotations are the heading about Y
-    /// (0 looks down +Z) and the pitch above the horizon, in radians.
+    /// date whenever they are read after a change. The rotations are those of Utilities.Rotation:
+    /// the heading about Y (0 looks down +X) and the pitch above the horizon, in radians.
     /// </summary>
     public class CameraInfo
     {
@@ -93,7 +93,7 @@ namespace MadMan3D.Definitions.MadCamera
         private void SetRotations(float Horizantal, float Vertical)
         {
             float Distance = TargetDistance();
-            DirectionVector.SetValue((float)(Math.Cos(Vertical) * Math.Sin(Horizantal)), (float)Math.Sin(Vertical), (float)(Math.Cos(Vertical) * Math.Cos(Horizantal)));
+            DirectionVector.SetValue((float)(Math.Cos(Vertical) * Math.Cos(Horizantal)), (float)Math.Sin(Vertical), -(float)(Math.Cos(Vertical) * Math.Sin(Horizantal)));
             Target.BaseVector = Position.BaseVector + DirectionVector.BaseVector * Distance;
             rotationHorizantal = Horizantal;
             rotationVertical = Vertical;
@@ -135,8 +135,8 @@ namespace MadMan3D.Definitions.MadCamera
         /// </summary>
         public void SetDirectionVector(Vector3Class Direction)
         {
-            Vector3 d = Vector3.Normalize(Direction.BaseVector);
-            SetRotations((float)Math.Atan2(d.X, d.Z), (float)Math.Asin(MathHelper.Clamp(d.Y, -1f, 1f)));
+            Vector3Class Temp = Vector3Class.Create();
+            SetRotations(Utilities.Rotation.Horizantal_Rotation(Direction), Utilities.Rotation.Vertical_Rotation(Direction, Temp));
         }
 
         private void UpdateTangents()
@@ -144,7 +144,7 @@ namespace MadMan3D.Definitions.MadCamera
             Vector3 Side = Vector3.Cross(Vector3.Up, DirectionVector.BaseVector);
             if (Side.LengthSquared() < 1e-10f)
             {
-                Side = new Vector3((float)Math.Cos(rotationHorizantal), 0, -(float)Math.Sin(rotationHorizantal));
+                Side = new Vector3(-(float)Math.Sin(rotationHorizantal), 0, -(float)Math.Cos(rotationHorizantal));
             }
             Side.Normalize();
             TangentVector.BaseVector = Side;
