@@ -9,7 +9,8 @@ using MadMan3D.Definitions.MadShaders;
 namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
 {
     /// <summary>
-    /// Effects share one EffectPool, so shared parameters set on one effect are seen by the others.
+    /// Effects were made in one EffectPool so shared parameters set on one were seen by the others;
+    /// MonoGame has no pool, so each effect now keeps its own values.
     /// </summary>
     internal class EffectManager : Mad3DCollection
     {
