@@ -2,9 +2,17 @@ using System.Runtime.CompilerServices;
 using GameMainLoop;
 using GameObjectCollections.CharacterController;
 using Xunit;
+using ZombieFighter.Tests.GameObjects;
 
 namespace ZombieFighter.Tests.MainLoop
 {
+    [CollectionDefinition("MainLoop", DisableParallelization = true)]
+    public class MainLoopCollection
+    {
+    }
+
+    // Alone: these set MainLoopComponent's statics and animate a scene.
+    [Collection("MainLoop")]
     public class MainLoopComponentTests
     {
         static void SetPlayers(params bool[] Active)
@@ -41,15 +49,32 @@ namespace ZombieFighter.Tests.MainLoop
             MainLoopComponent.ControllerPlayerMap = new int[] { -1, -1, -1, -1 };
         }
 
+        class Level : LevelRunningBase
+        {
+            public Level(TrialTimer Timer)
+            {
+                GameInstance = new TestGame().GameInstance;
+                TrialTimer = Timer;
+            }
+        }
+
         [Fact]
-        public void TrialTimerFinishesOnlyOnceItsMinuteHasRunOutAndRestartsOnBegin()
+        public void TheLevelCountsTheTrialMinuteDownOnlyInTheDemoAndPausesWhenItRunsOut()
         {
             TrialTimer Timer = new TrialTimer();
             Timer.Begin();
-            Timer.Animate(59.9f);
+            Timer.Animate(59.5f);
+            Level Level = new Level(Timer);
+
+            MainLoopComponent.DemoVersion = false;
+            Level.Animate(1);
             Assert.False(Timer.Finished);
-            Timer.Animate(0.2f);
+            Assert.Equal(LevelRunningBase.Results.None, Level.Result);
+
+            MainLoopComponent.DemoVersion = true;
+            Level.Animate(1);
             Assert.True(Timer.Finished);
+            Assert.Equal(LevelRunningBase.Results.Paused, Level.Result);
             Timer.Begin();
             Assert.False(Timer.Finished);
         }
