@@ -637,6 +637,10 @@ namespace ZombieFighter
 					return UserInputButtons.LShoulder;
 				case Buttons.LeftStick:
 					return UserInputButtons.LeftStickButton;
+				case Buttons.LeftThumbstickLeft:
+					return UserInputButtons.LeftStickLeft;
+				case Buttons.LeftThumbstickRight:
+					return UserInputButtons.LeftStickRight;
 				case Buttons.RightStick:
 					return UserInputButtons.RightStickButton;
 				case Buttons.LeftTrigger:

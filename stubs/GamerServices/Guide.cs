@@ -1,12 +1,10 @@
 // Stands in for Xbox Live's Guide. Sign-in gives local profiles only, none on Live, so the
 // marketplace and message composing throw GamerPrivilegeException. Message boxes hand on to
 // MonoGame's Input.MessageBox where the platform has one, else their text goes to the console.
-// The storage device selector gives the device over the user's data folder.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -121,20 +119,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (message == lastPrintedMessage) return;
             lastPrintedMessage = message;
             Console.WriteLine(message);
-        }
-
-        public static IAsyncResult BeginShowStorageDeviceSelector(AsyncCallback callback, object state)
-        {
-            TaskCompletionSource<StorageDevice> completion = new TaskCompletionSource<StorageDevice>(state);
-            completion.SetResult(new StorageDevice());
-            if (callback != null)
-                callback(completion.Task);
-            return completion.Task;
-        }
-
-        public static StorageDevice EndShowStorageDeviceSelector(IAsyncResult result)
-        {
-            return ((Task<StorageDevice>)result).Result;
         }
     }
 }
