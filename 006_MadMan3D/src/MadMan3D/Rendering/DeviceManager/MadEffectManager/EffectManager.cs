@@ -60,13 +60,12 @@ namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
         private System.Collections.Generic.Dictionary<int, int> CloneSources = new System.Collections.Generic.Dictionary<int, int>();
 
         /// <summary>
-        /// Builds the effect's HLSL with ShaderConstructor. MonoGame compiles effects only ahead
-        /// of time (MGFX), so the text cannot become an Effect here.
+        /// MonoGame compiles effects only ahead of time (MGFX), so ShaderConstructor's HLSL cannot
+        /// become an Effect here.
         /// </summary>
         public int CreateEffect(StandardShaders Shader)
         {
-            string[] ShaderText = MadMan3D.Rendering.Shaders.ShaderConstructor.CreateShaderText(Shader);
-            throw new System.NotSupportedException("MonoGame cannot compile the " + ShaderText.Length + " HLSL parts of " + Shader + " at run time; load it from XBoxEffects instead.");
+            throw new System.NotSupportedException("MonoGame cannot compile " + Shader + " at run time; load it from XBoxEffects instead.");
         }
 
         /// <summary>
