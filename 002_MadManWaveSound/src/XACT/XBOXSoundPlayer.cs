@@ -82,7 +82,7 @@ namespace MadManWaveSound.XACT
         /// </summary>
         private string DecodeSoundName(string SoundFile)
         {
-            SoundFile = SoundFile.Substring(SoundFile.LastIndexOf("\\") + 1);
+            SoundFile = SoundFile.Substring(SoundFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             SoundFile = SoundFile.Substring(0, SoundFile.Length - 4);
             return SoundFile.ToLower();
         }
