@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Base3DWrappers;
 using GameMainLoop;
+using GameObjectCollections;
 using GameObjectCollections.CharacterController;
 using GameObjectCollections.Level;
 using GameObjects;
@@ -263,6 +264,51 @@ namespace ZombieFighter.Tests.Screens
             Press(1, UserInputButtons.DPadDown);
             Assert.True(Shown("menu_exit_selected"));
             Assert.Equal(MainLoopStates.MainMenu, Screen);
+        }
+
+        [Fact]
+        public void SignInCheckSelectionWrapsAndAAnswersItWhileBDeclines()
+        {
+            // The level opens it for a controller with no profile; the level needs the avatars,
+            // which aren't shipped, so the presses are handed on as the level hands them.
+            SignInCheck_Component Check = new SignInCheck_Component();
+            Check.Init(GameInstance);
+            Check.Begin(2);
+            Check.ButtonDown(2, UserInputButtons.DPadLeft);
+            Assert.False(Check.Finished);
+            Check.ButtonDown(2, UserInputButtons.A);
+            Assert.Equal(SignInCheck_Component.Results.No, Check.Result);
+            Check.Begin(2);
+            Check.ButtonDown(2, UserInputButtons.LeftStickRight);
+            Check.ButtonDown(2, UserInputButtons.A);
+            Assert.Equal(SignInCheck_Component.Results.Yes, Check.Result);
+            Check.Begin(2);
+            Check.ButtonDown(2, UserInputButtons.B);
+            Assert.Equal(SignInCheck_Component.Results.No, Check.Result);
+        }
+
+        [Fact]
+        public void VibrateRumblesTheAskedPadsKeepsAStrongerRumbleAndKillStopsOnlyItsOwn()
+        {
+            object[] Pads = (object[])Field(Game, "PlayersJoysticks");
+            float Left(int Pad) => (float)Field(Pads[Pad], "VibroTimer");
+
+            int Strong = Game.Vibrate(new VibroClass { Priority = VibroPriority.High, Duration = 2, ControllerIndex = 1 });
+            Assert.Equal(2, Left(1));
+            Assert.True(Left(0) < 0);
+            int Weak = Game.Vibrate(new VibroClass { Priority = VibroPriority.Low, Duration = 1 });
+            Assert.Equal(new float[] { 1, 2, 1, 1 }, new[] { Left(0), Left(1), Left(2), Left(3) });
+
+            Game.KillVibrate(Weak);
+            Assert.Equal(new float[] { -1, 2, -1, -1 }, new[] { Left(0), Left(1), Left(2), Left(3) });
+            Game.KillVibrate(Strong);
+            Assert.True(Left(1) < 0);
+
+            // The standard rumble setting lets only high-priority rumbles through.
+            GCUtilities.GlobalRumbleEnable = GCUtilities.GlobalRumbleStates.Standard;
+            Game.Vibrate(new VibroClass { Priority = VibroPriority.Mid, ControllerIndex = 0 });
+            GCUtilities.GlobalRumbleEnable = GCUtilities.GlobalRumbleStates.Full;
+            Assert.True(Left(0) < 0);
         }
     }
 }
