@@ -159,8 +159,7 @@ namespace GameMainLoop {
 		/// </summary>
 		private void UpdateDemoVersion(bool DemoVersion) {
 			if (DemoVersion) {
-				MenuObjects[(int)MenuItems.Buy][0].Visible = true;
-				MenuObjects[(int)MenuItems.Buy][1].Visible = false;
+				SetHighlighted(MenuItems.Buy, CurrentItem == MenuItems.Buy);
 			}
 			else {
 				MenuObjects[(int)MenuItems.Buy][0].Visible = false;

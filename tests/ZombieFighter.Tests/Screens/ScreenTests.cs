@@ -73,23 +73,36 @@ namespace ZombieFighter.Tests.Screens
                 Spot.SetFromInfo(GameInstance.RenderController.Camera.GetCamera());
                 Spots.Add(Spot);
             }
-            MainLoopComponent.LightGroupings = new Dictionary<string, LightGroup> { { "Default", new LightGroup() } };
+            LightGroup Pyro = new LightGroup();
+            Pyro.LightNames.Add("pyro_light");
+            MainLoopComponent.LightGroupings = new Dictionary<string, LightGroup> { { "Default", new LightGroup() }, { "Pyro", Pyro } };
             GameInstance.Scene.UpdateWorldDimensions(false, Vector3Class.Create(50, 50, 50), Vector3Class.Create(-50, -50, -50), 16);
+            List<string> Names = new List<string> { "pyro_light" };
             foreach (string Item in new[] { "play", "help", "exit", "tellafriend", "buy", "yes", "no" })
             {
-                foreach (string Name in new[] { "menu_" + Item, "menu_" + Item + "_selected" })
-                {
-                    GameEmptyPhysicsVolume MenuObject = new GameEmptyPhysicsVolume(GameInstance, new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 0));
-                    MenuObject.UniqueName = Name;
-                    GameInstance.Scene.AddNode_Instant(MenuObject);
-                }
+                Names.Add("menu_" + Item);
+                Names.Add("menu_" + Item + "_selected");
+            }
+            foreach (string Name in Names)
+            {
+                GameEmptyPhysicsVolume Item = new GameEmptyPhysicsVolume(GameInstance, new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 0));
+                Item.UniqueName = Name;
+                GameInstance.Scene.AddNode_Instant(Item);
             }
             CollectionsGame Content = new CollectionsGame();
             EntityNameStruct TV = Content.RigidBodyFile("TVScreen");
             GameRigidBody TVScreen = new GameRigidBody(GameInstance, new BinaryReader(new MemoryStream(Content.Files[TV.GetFile(Content.GameInstance, GameItemTypes.RigidBody)])), TV);
             TVScreen.UniqueName = "TVScreen";
             GameInstance.Scene.AddNode_Instant(TVScreen);
-            MainLoopComponent.Running_Players = new RockAvatar[0];
+            // The band, one member a slot, each a body with one bone and no enter animation.
+            Content.GameInstance = GameInstance;
+            MainLoopComponent.Running_Players = new RockAvatar[4];
+            foreach (RockAvatarTypes Type in new[] { RockAvatarTypes.Guitar, RockAvatarTypes.Drums, RockAvatarTypes.Bass, RockAvatarTypes.Guitar2 })
+            {
+                RockAvatar Member = new RockAvatar(GameInstance, Content.AnimatedBody("Avatar_" + Type), Type);
+                GameInstance.Scene.AddNode_Instant(Member);
+                MainLoopComponent.Running_Players[(int)Type] = Member;
+            }
             GameInstance.AnimateThreadLocked = false;
         }
 
@@ -132,6 +145,15 @@ namespace ZombieFighter.Tests.Screens
             for (int f = 0; f < 150 && !Condition(); f++)
                 Game.RunOneFrame();
             Assert.True(Condition(), "on " + Screen + ", " + Field(Game, "GameException"));
+        }
+
+        static int SignedIn()
+        {
+            int Count = 0;
+            for (PlayerIndex Index = PlayerIndex.One; Index <= PlayerIndex.Four; Index++)
+                if (Gamer.SignedInGamers[Index] != null)
+                    Count++;
+            return Count;
         }
 
         void Press(int Controller, params UserInputButtons[] Buttons)
@@ -235,15 +257,6 @@ namespace ZombieFighter.Tests.Screens
         [Fact]
         public void TellAFriendWithoutLiveOpensTheSignInWarningThatOnlyItsControllerCloses()
         {
-            int SignedIn()
-            {
-                int Count = 0;
-                for (PlayerIndex Index = PlayerIndex.One; Index <= PlayerIndex.Four; Index++)
-                    if (Gamer.SignedInGamers[Index] != null)
-                        Count++;
-                return Count;
-            }
-
             // Tell a friend needs a Live profile; none is, so the warning opens over the menu and
             // the menu takes no presses.
             Press(1, UserInputButtons.DPadDown, UserInputButtons.DPadDown, UserInputButtons.A);
@@ -267,24 +280,24 @@ namespace ZombieFighter.Tests.Screens
         }
 
         [Fact]
-        public void SignInCheckSelectionWrapsAndAAnswersItWhileBDeclines()
+        public void LevelAsksAControllerWithNoProfileToSignInAndItsMiniMenuGoesBackToTheMenuOnBuy()
         {
-            // The level opens it for a controller with no profile; the level needs the avatars,
-            // which aren't shipped, so the presses are handed on as the level hands them.
-            SignInCheck_Component Check = new SignInCheck_Component();
-            Check.Init(GameInstance);
-            Check.Begin(2);
-            Check.ButtonDown(2, UserInputButtons.DPadLeft);
-            Assert.False(Check.Finished);
-            Check.ButtonDown(2, UserInputButtons.A);
-            Assert.Equal(SignInCheck_Component.Results.No, Check.Result);
-            Check.Begin(2);
-            Check.ButtonDown(2, UserInputButtons.LeftStickRight);
-            Check.ButtonDown(2, UserInputButtons.A);
-            Assert.Equal(SignInCheck_Component.Results.Yes, Check.Result);
-            Check.Begin(2);
-            Check.ButtonDown(2, UserInputButtons.B);
-            Assert.Equal(SignInCheck_Component.Results.No, Check.Result);
+            int Before = SignedIn();
+            Press(3, UserInputButtons.A);
+            Assert.Equal(MainLoopStates.RunningGame, Screen);
+            Assert.Equal(-1, MainLoopComponent.ControllerPlayerMap[3]);
+            // The sign-in prompt: Yes first, both ways wrap; No joins with a random avatar.
+            Press(3, UserInputButtons.DPadRight, UserInputButtons.DPadRight, UserInputButtons.DPadLeft, UserInputButtons.A);
+            Assert.Equal(0, MainLoopComponent.ControllerPlayerMap[3]);
+            Assert.True(MainLoopComponent.Running_Players[0].HasActivePlayer);
+            Assert.Equal(Before, SignedIn());
+
+            // The mini menu opens on Resume and wraps back to Main Menu; in the trial the menu
+            // comes back with Buy picked.
+            Press(3, UserInputButtons.Start, UserInputButtons.DPadLeft, UserInputButtons.Start);
+            Assert.Equal(MainLoopStates.MainMenu, Screen);
+            Assert.True(Shown("menu_buy_selected"));
+            Assert.False(Shown("menu_play_selected"));
         }
 
         [Fact]
