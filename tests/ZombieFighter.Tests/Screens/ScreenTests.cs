@@ -25,9 +25,10 @@ namespace ZombieFighter.Tests.Screens
     /// <summary>
     /// Game1 started once from the shipped content (its renderer keeps process-wide state, so
     /// one game serves every test), its MainLoop handed the buttons a player presses the way
-    /// ReleaseEvents hands them on. The level the intro loads isn't shipped, so what the screens
-    /// look up in it is put in the scene here: one camera spot of each kind at the start view,
-    /// the "Default" light grouping, the menu items and the TV in front of the camera.
+    /// ReleaseEvents hands them on. The level and the avatar collection the intro loads aren't
+    /// shipped, so what the screens look up in them is put in the scene here: one camera spot of
+    /// each kind at the start view, the "Default" and "Pyro" light groupings, the menu items, the
+    /// TV in front of the camera and a band built in code.
     /// </summary>
     public class ScreensGame : IDisposable
     {
@@ -41,13 +42,15 @@ namespace ZombieFighter.Tests.Screens
         }
 
         /// <summary>
-        /// The renderer's device objects and its render stages are kept process-wide for the one
-        /// game a process runs; each game here starts them afresh, and leaves none behind.
+        /// The renderer's device objects and render stages, and the level's switch effects, are
+        /// kept process-wide for the one game a process runs; each game here starts them afresh,
+        /// and leaves none behind.
         /// </summary>
         static void FreshRenderer()
         {
             MadRendererBase.DeviceManager = null;
             typeof(MultiSampledRenderer).GetField("LuminanceCalculator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(LevelRunningBase).GetField("SwitchPMs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public ScreensGame()
@@ -168,7 +171,7 @@ namespace ZombieFighter.Tests.Screens
 
         /// <summary>
         /// Stands the game where the intro leaves it once the level is loaded: the band walking
-        /// in (here with no avatars, so it ends at once), then the main menu.
+        /// in (here no member has an enter animation, so it ends at once), then the main menu.
         /// </summary>
         public ScreenTests(ScreensGame Fixture)
         {
