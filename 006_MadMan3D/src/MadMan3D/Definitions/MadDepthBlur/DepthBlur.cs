@@ -1,5 +1,6 @@
 using System.IO;
 using Base3DWrappers;
+using Utilities;
 using Microsoft.Xna.Framework;
 
 namespace MadMan3D.Definitions.MadDepthBlur
@@ -27,7 +28,7 @@ namespace MadMan3D.Definitions.MadDepthBlur
             Enable = breader.ReadBoolean();
             Exponential = breader.ReadBoolean();
             CameraIsFocusPoint = breader.ReadBoolean();
-            DefinitionsIO.Read(breader, FocusPoint);
+            SerialUtilities.ReadVector3(breader, FocusPoint);
             Start = breader.ReadSingle();
             End = breader.ReadSingle();
             MaxBlur = breader.ReadSingle();
@@ -38,7 +39,7 @@ namespace MadMan3D.Definitions.MadDepthBlur
             bwriter.Write(Enable);
             bwriter.Write(Exponential);
             bwriter.Write(CameraIsFocusPoint);
-            DefinitionsIO.Write(bwriter, FocusPoint);
+            SerialUtilities.Write(bwriter, FocusPoint);
             bwriter.Write(Start);
             bwriter.Write(End);
             bwriter.Write(MaxBlur);

@@ -1,5 +1,6 @@
 using System.IO;
 using Base3DWrappers;
+using Utilities;
 using Microsoft.Xna.Framework;
 
 namespace MadMan3D.Definitions.MadFog
@@ -26,7 +27,7 @@ namespace MadMan3D.Definitions.MadFog
         {
             Enable = breader.ReadBoolean();
             Exponential = breader.ReadBoolean();
-            DefinitionsIO.Read(breader, Color);
+            SerialUtilities.ReadColor(breader, Color);
             Emmisive = breader.ReadSingle();
             Start = breader.ReadSingle();
             End = breader.ReadSingle();
@@ -37,7 +38,7 @@ namespace MadMan3D.Definitions.MadFog
         {
             bwriter.Write(Enable);
             bwriter.Write(Exponential);
-            DefinitionsIO.Write(bwriter, Color);
+            SerialUtilities.Write(bwriter, Color);
             bwriter.Write(Emmisive);
             bwriter.Write(Start);
             bwriter.Write(End);

@@ -1,5 +1,6 @@
 using System.IO;
 using Base3DWrappers;
+using Utilities;
 
 namespace MadMan3D.Definitions.MadLights
 {
@@ -53,9 +54,9 @@ namespace MadMan3D.Definitions.MadLights
 
         public LightClass(BinaryReader breader)
         {
-            DefinitionsIO.Read(breader, Ambient);
-            DefinitionsIO.Read(breader, Diffuse);
-            DefinitionsIO.Read(breader, Specular);
+            SerialUtilities.ReadColor(breader, Ambient);
+            SerialUtilities.ReadColor(breader, Diffuse);
+            SerialUtilities.ReadColor(breader, Specular);
             PowerMultiplier = breader.ReadSingle();
             ExtraMultiplier = breader.ReadSingle();
             AreaRadius = breader.ReadSingle();
@@ -65,17 +66,17 @@ namespace MadMan3D.Definitions.MadLights
             {
                 Attenuation[i] = breader.ReadSingle();
             }
-            DefinitionsIO.Read(breader, Position);
-            DefinitionsIO.Read(breader, Direction);
+            SerialUtilities.ReadVector3(breader, Position);
+            SerialUtilities.ReadVector3(breader, Direction);
             IsDirectional = breader.ReadBoolean();
             IsLocal = breader.ReadBoolean();
         }
 
         public void Write(BinaryWriter bwriter)
         {
-            DefinitionsIO.Write(bwriter, Ambient);
-            DefinitionsIO.Write(bwriter, Diffuse);
-            DefinitionsIO.Write(bwriter, Specular);
+            SerialUtilities.Write(bwriter, Ambient);
+            SerialUtilities.Write(bwriter, Diffuse);
+            SerialUtilities.Write(bwriter, Specular);
             bwriter.Write(PowerMultiplier);
             bwriter.Write(ExtraMultiplier);
             bwriter.Write(AreaRadius);
@@ -85,8 +86,8 @@ namespace MadMan3D.Definitions.MadLights
             {
                 bwriter.Write(Attenuation[i]);
             }
-            DefinitionsIO.Write(bwriter, Position);
-            DefinitionsIO.Write(bwriter, Direction ?? Vector3Class.Create(0, -1, 0));
+            SerialUtilities.Write(bwriter, Position);
+            SerialUtilities.Write(bwriter, Direction ?? Vector3Class.Create(0, -1, 0));
             bwriter.Write(IsDirectional);
             bwriter.Write(IsLocal);
         }

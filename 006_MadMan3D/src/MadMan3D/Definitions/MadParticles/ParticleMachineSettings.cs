@@ -1,5 +1,6 @@
 using System.IO;
 using Base3DWrappers;
+using Utilities;
 using MadMan3D.Definitions.MadShaders;
 
 namespace MadMan3D.Definitions.MadParticles
@@ -28,8 +29,8 @@ namespace MadMan3D.Definitions.MadParticles
             VelocitySpread = breader.ReadSingle();
             StartSize = breader.ReadSingle();
             EndSize = breader.ReadSingle();
-            DefinitionsIO.Read(breader, StartVelocity);
-            DefinitionsIO.Read(breader, Acceleration);
+            SerialUtilities.ReadVector3(breader, StartVelocity);
+            SerialUtilities.ReadVector3(breader, Acceleration);
         }
 
         public void Write(BinaryWriter bwriter)
@@ -42,8 +43,8 @@ namespace MadMan3D.Definitions.MadParticles
             bwriter.Write(VelocitySpread);
             bwriter.Write(StartSize);
             bwriter.Write(EndSize);
-            DefinitionsIO.Write(bwriter, StartVelocity);
-            DefinitionsIO.Write(bwriter, Acceleration);
+            SerialUtilities.Write(bwriter, StartVelocity);
+            SerialUtilities.Write(bwriter, Acceleration);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using Base3DWrappers;
+using Utilities;
 using MadMan3D.Definitions.MadMaterial;
 using MadMan3D.Definitions.MadMesh;
 
@@ -72,8 +73,8 @@ namespace MadMan3D.Definitions.MadShaders
             }
             AlphaBlend = breader.ReadBoolean();
             LightingOn = breader.ReadBoolean();
-            DefinitionsIO.Read(breader, MaterialStruct.Diffuse);
-            DefinitionsIO.Read(breader, MaterialStruct.FallOffDiffuse);
+            SerialUtilities.ReadColor(breader, MaterialStruct.Diffuse);
+            SerialUtilities.ReadColor(breader, MaterialStruct.FallOffDiffuse);
             MaterialStruct.Specular = breader.ReadSingle();
             MaterialStruct.Emissive = breader.ReadSingle();
             MaterialStruct.SpecularSharpness = breader.ReadSingle();
@@ -145,8 +146,8 @@ namespace MadMan3D.Definitions.MadShaders
             bwriter.Write(Bones == null ? -1 : Bones.Length);
             bwriter.Write(AlphaBlend);
             bwriter.Write(LightingOn);
-            DefinitionsIO.Write(bwriter, MaterialStruct.Diffuse);
-            DefinitionsIO.Write(bwriter, MaterialStruct.FallOffDiffuse);
+            SerialUtilities.Write(bwriter, MaterialStruct.Diffuse);
+            SerialUtilities.Write(bwriter, MaterialStruct.FallOffDiffuse);
             bwriter.Write(MaterialStruct.Specular);
             bwriter.Write(MaterialStruct.Emissive);
             bwriter.Write(MaterialStruct.SpecularSharpness);
