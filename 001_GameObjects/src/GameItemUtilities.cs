@@ -143,6 +143,10 @@ namespace GameObjects
                     return "mcl";
                 case GameItemTypes.Sound:
                     return "wav";
+                case GameItemTypes.Level:
+                    return "mlv";
+                case GameItemTypes.AvatarCollection:
+                    return "mac";
                 default:
                     throw new Exception("Unknown Moji Item : " + Type.ToString());
             }

@@ -1,8 +1,10 @@
 using System;
-using System.IO;
-using System.Reflection;
+using System.Diagnostics;
 using GameMainLoop;
+using GameObjectCollections.CharacterController;
+using MadMan3D.Definitions;
 using Xunit;
+using ZombieFighter.Tests.Screens;
 
 namespace ZombieFighter.Tests.GameStart
 {
@@ -12,28 +14,52 @@ namespace ZombieFighter.Tests.GameStart
     {
         static object Field(object Owner, string Name)
         {
-            return Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
+            return ScreensGame.Field(Owner, Name);
         }
 
+        /// <summary>
+        /// The intro as Program starts it, on the shipped placeholder videos (2 s each) that the
+        /// stand-in player plays by the clock.
+        /// </summary>
         [Fact]
-        public void Game1StartsFromTheShippedContentAndStepsIntoTheIntro()
+        public void Game1StartsIntoTheIntroWhereStartEndsTheRecommendationAndSkipsTheFirstVideoAndTheSecondPlaysItsLengthBeforeTheLoaderGoes()
         {
-            // The pack and the texture folders are opened relative to the working directory.
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            using (Game1 Game = new Game1())
+            using (Game1 Game = ScreensGame.Start())
             {
-                for (int f = 0; f < 10; f++)
-                    Game.RunOneFrame();
+                GameMainLoop.MainLoop Loop = (GameMainLoop.MainLoop)Field(Game, "MainLoop");
+                Intro_Component Intro = (Intro_Component)Field(Loop, "CurrentComponent");
+                void Press(UserInputButtons Button)
+                {
+                    Loop.ButtonDown(0, Button);
+                    Loop.ButtonUp(0, Button);
+                    ScreensGame.Frame(Game);
+                }
+                Assert.True((bool)Field(Intro, "RecommendShowing"));
 
+                Press(UserInputButtons.Start);
+                Assert.False((bool)Field(Intro, "RecommendShowing"));
+                Assert.Equal(0, Field(Intro, "CurrentVideo"));
+                Assert.True(((VideoTextureInterface)Field(Intro, "VideoControl")).IsPlaying);
+
+                Stopwatch Clock = Stopwatch.StartNew();
+                Press(UserInputButtons.Start);
+                Assert.Equal(1, Field(Intro, "CurrentVideo"));
+                Assert.True(((VideoTextureInterface)Field(Intro, "VideoControl")).IsPlaying);
+                while ((int)Field(Intro, "CurrentVideo") >= 0 && Clock.Elapsed.TotalSeconds < 10)
+                    ScreensGame.Frame(Game);
+                Assert.Equal(-1, Field(Intro, "CurrentVideo"));
+                Assert.InRange(Clock.Elapsed.TotalSeconds, 2, 5);
+
+                // The loader, let go, loads the level and the band before the intro ends.
+                while (!(bool)Field(Intro, "LoadingCompleted") && Field(Game, "GameException") == null && Clock.Elapsed.TotalSeconds < 60)
+                    ScreensGame.Frame(Game);
                 Assert.Null(Field(Game, "GameException"));
-                MainLoopComponent Current = (MainLoopComponent)Field(Field(Game, "MainLoop"), "CurrentComponent");
-                Assert.Equal(MainLoopStates.Intro, Current.MainLoopState);
-                Assert.True((bool)Field(Current, "InitialRender"));
-                Assert.True((bool)Field(Current, "RecommendShowing"));
+                Assert.Equal(4, MainLoopComponent.Running_Players.Length);
 
                 Game.Exit();
-                Game.RunOneFrame();
+                ScreensGame.Frame(Game);
             }
+            ScreensGame.FreshRenderer();
         }
     }
 }

@@ -1,34 +1,26 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading;
-using Base3DWrappers;
 using GameMainLoop;
+using GameObjectCollections.Level;
 using GameObjectCollections;
 using GameObjectCollections.CharacterController;
-using GameObjectCollections.Level;
 using GameObjects;
-using GameObjects.Entity;
-using GameObjects.Entity.PhysicsEntity.EmptyPhysicsVolume;
 using GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody;
+using MadMan3D.Definitions;
 using MadMan3D.Rendering;
-using MadMan3DPhysics;
-using MadMan3DPhysics.Primitives;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
-using ZombieFighter.Tests.Collections;
 
 namespace ZombieFighter.Tests.Screens
 {
     /// <summary>
     /// Game1 started once from the shipped content (its renderer keeps process-wide state, so
-    /// one game serves every test), its MainLoop handed the buttons a player presses the way
-    /// ReleaseEvents hands them on. The level and the avatar collection the intro loads aren't
-    /// shipped, so what the screens look up in them is put in the scene here: one camera spot of
-    /// each kind at the start view, the "Default" and "Pyro" light groupings, the menu items, the
-    /// TV in front of the camera and a band built in code.
+    /// one game serves every test) and run from its start: Start ends the intro's recommendation
+    /// and skips both videos, the level and the band load, the band walks in and the main menu
+    /// opens. Its MainLoop is handed the buttons a player presses the way ReleaseEvents hands
+    /// them on.
     /// </summary>
     public class ScreensGame : IDisposable
     {
@@ -46,73 +38,63 @@ namespace ZombieFighter.Tests.Screens
         /// kept process-wide for the one game a process runs; each game here starts them afresh,
         /// and leaves none behind.
         /// </summary>
-        static void FreshRenderer()
+        public static void FreshRenderer()
         {
             MadRendererBase.DeviceManager = null;
             typeof(MultiSampledRenderer).GetField("LuminanceCalculator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(LevelRunningBase).GetField("SwitchPMs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
-        public ScreensGame()
+        static readonly MethodInfo RunQueuedGraphicsWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+
+        /// <summary>
+        /// One frame, then the graphics work that the loader thread queued for the main thread,
+        /// which MonoGame's own run loop does after each frame.
+        /// </summary>
+        public static void Frame(Game1 Game)
+        {
+            Game.RunOneFrame();
+            RunQueuedGraphicsWork.Invoke(null, null);
+        }
+
+        public static Game1 Start()
         {
             FreshRenderer();
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            Game = new Game1();
+            Game1 Game = new Game1();
             // Game1's own single-thread setting: TrueUpdate runs inside Update, so each press
             // lands between two steps, as ReleaseEvents hands it on.
             typeof(Game1).GetField("AnimationThread", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, false);
-            Game.RunOneFrame();
+            Frame(Game);
+            return Game;
+        }
+
+        public ScreensGame()
+        {
+            Game = Start();
             GameInstance = (GameInstance)Field(Game, "GameInstance");
             Loop = (GameMainLoop.MainLoop)Field(Game, "MainLoop");
+            for (int f = 0; f < 300 && Current.MainLoopState != MainLoopStates.MainMenu && Field(Game, "GameException") == null; f++)
+            {
+                if (Current.MainLoopState == MainLoopStates.Intro)
+                {
+                    Loop.ButtonDown(0, UserInputButtons.Start);
+                    Loop.ButtonUp(0, UserInputButtons.Start);
+                }
+                Frame(Game);
+            }
+        }
 
-            // The helper threads are held while the scene is built, as the intro's loader holds
-            // them.
-            GameInstance.AnimateThreadLocked = true;
-            while (!GameInstance.AllThreadsWaiting)
-                Thread.Sleep(0);
-            foreach (List<CameraSpot> Spots in MainLoopComponent.CameraSpots.Values)
-            {
-                CameraSpot Spot = new CameraSpot(GameInstance);
-                Spot.SetFromInfo(GameInstance.RenderController.Camera.GetCamera());
-                Spots.Add(Spot);
-            }
-            LightGroup Pyro = new LightGroup();
-            Pyro.LightNames.Add("pyro_light");
-            MainLoopComponent.LightGroupings = new Dictionary<string, LightGroup> { { "Default", new LightGroup() }, { "Pyro", Pyro } };
-            GameInstance.Scene.UpdateWorldDimensions(false, Vector3Class.Create(50, 50, 50), Vector3Class.Create(-50, -50, -50), 16);
-            List<string> Names = new List<string> { "pyro_light" };
-            foreach (string Item in new[] { "play", "help", "exit", "tellafriend", "buy", "yes", "no" })
-            {
-                Names.Add("menu_" + Item);
-                Names.Add("menu_" + Item + "_selected");
-            }
-            foreach (string Name in Names)
-            {
-                GameEmptyPhysicsVolume Item = new GameEmptyPhysicsVolume(GameInstance, new Body(GameInstance.PhysicsWorld, null, new Sphere_Geometry(MatrixClass.CreateFromIdentity(), Vector3Class.Create(), 0.5f), 0));
-                Item.UniqueName = Name;
-                GameInstance.Scene.AddNode_Instant(Item);
-            }
-            CollectionsGame Content = new CollectionsGame();
-            EntityNameStruct TV = Content.RigidBodyFile("TVScreen");
-            GameRigidBody TVScreen = new GameRigidBody(GameInstance, new BinaryReader(new MemoryStream(Content.Files[TV.GetFile(Content.GameInstance, GameItemTypes.RigidBody)])), TV);
-            TVScreen.UniqueName = "TVScreen";
-            GameInstance.Scene.AddNode_Instant(TVScreen);
-            // The band, one member a slot, each a body with one bone and no enter animation.
-            Content.GameInstance = GameInstance;
-            MainLoopComponent.Running_Players = new RockAvatar[4];
-            foreach (RockAvatarTypes Type in new[] { RockAvatarTypes.Guitar, RockAvatarTypes.Drums, RockAvatarTypes.Bass, RockAvatarTypes.Guitar2 })
-            {
-                RockAvatar Member = new RockAvatar(GameInstance, Content.AnimatedBody("Avatar_" + Type), Type);
-                GameInstance.Scene.AddNode_Instant(Member);
-                MainLoopComponent.Running_Players[(int)Type] = Member;
-            }
-            GameInstance.AnimateThreadLocked = false;
+        MainLoopComponent Current
+        {
+            get { return (MainLoopComponent)Field(Loop, "CurrentComponent"); }
         }
 
         public void Dispose()
         {
             Game.Exit();
-            Game.RunOneFrame();
+            Frame(Game);
             Game.Dispose();
             FreshRenderer();
         }
@@ -146,7 +128,7 @@ namespace ZombieFighter.Tests.Screens
         void Until(Func<bool> Condition)
         {
             for (int f = 0; f < 150 && !Condition(); f++)
-                Game.RunOneFrame();
+                ScreensGame.Frame(Game);
             Assert.True(Condition(), "on " + Screen + ", " + Field(Game, "GameException"));
         }
 
@@ -166,7 +148,7 @@ namespace ZombieFighter.Tests.Screens
                 Loop.ButtonDown(Controller, Button);
                 Loop.ButtonUp(Controller, Button);
             }
-            Game.RunOneFrame();
+            ScreensGame.Frame(Game);
         }
 
         /// <summary>
@@ -240,17 +222,31 @@ namespace ZombieFighter.Tests.Screens
         }
 
         [Fact]
-        public void HelpShowsTheFirstTitleOnArrivalBrowsesWrappingAndBLeavesToTheMenu()
+        public void HelpShowsTheFirstTitleOnArrivalBrowsesWrappingPlaysAnEntrysVideoOnTheTVAndBLeavesToTheMenu()
         {
             GameRigidBody TV = GameInstance.Scene["TVScreen"].AsRigidBody;
-            int[] Titles = (int[])Field(Field(Loop, "Tutorial_Component"), "TitleTextureIDs");
+            object Help = Field(Loop, "Tutorial_Component");
+            int[] Titles = (int[])Field(Help, "TitleTextureIDs");
             Press(0, UserInputButtons.DPadUp, UserInputButtons.A);
             Assert.Equal(MainLoopStates.Tutorial, Screen);
             Until(() => TV.DebugShader.BaseTextureID == Titles[0]);
             Press(0, UserInputButtons.DPadDown);
             Assert.Equal(Titles[8], TV.DebugShader.BaseTextureID);
+            // The last entry, soundcreatures, has no video: A plays nothing.
+            Press(0, UserInputButtons.A);
+            Assert.Null(Field(Help, "VideoControl"));
+            Assert.Equal(Titles[8], TV.DebugShader.BaseTextureID);
             Press(0, UserInputButtons.DPadUp, UserInputButtons.DPadRight);
             Assert.Equal(Titles[1], TV.DebugShader.BaseTextureID);
+
+            // A plays the entry's video on the TV; B stops it and shows the entry's title again.
+            Press(0, UserInputButtons.A);
+            Assert.Equal(Field(Help, "CurrentVideoTexture"), TV.DebugShader.BaseTextureID);
+            Assert.True(((VideoTextureInterface)Field(Help, "VideoControl")).IsPlaying);
+            Press(0, UserInputButtons.B);
+            Assert.Null(Field(Help, "VideoControl"));
+            Assert.Equal(Titles[1], TV.DebugShader.BaseTextureID);
+            Assert.Equal(MainLoopStates.Tutorial, Screen);
 
             Press(0, UserInputButtons.B);
             Assert.Equal(MainLoopStates.MainMenu, Screen);

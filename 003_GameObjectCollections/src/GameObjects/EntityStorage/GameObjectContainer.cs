@@ -43,6 +43,11 @@ namespace GameObjects.EntityStorage
                 case GameItemTypes.Physics:
                 case GameItemTypes.Misc:
                 case GameItemTypes.InteractiveObject:
+                case GameItemTypes.RigidBody:
+                case GameItemTypes.AnimatedBody:
+                case GameItemTypes.ParticleMachine:
+                case GameItemTypes.PhysicsVolume:
+                case GameItemTypes.Light:
                     return new GameObjectContainer_Value(GameObject);
 
                 case GameItemTypes.Collection:

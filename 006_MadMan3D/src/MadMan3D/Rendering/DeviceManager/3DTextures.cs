@@ -3,6 +3,8 @@ using MadMan3D.Definitions;
 using Microsoft.Xna.Framework.Graphics;
 
 using Microsoft.Xna.Framework.Media;
+using Video = Stubs.Media.Video;
+using VideoPlayer = Stubs.Media.VideoPlayer;
 
 
 

@@ -5,6 +5,7 @@ using Base3DWrappers;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
+using Video = Stubs.Media.Video;
 using Microsoft.Xna.Framework;
 using System.IO;
 using Utilities;
