@@ -57,6 +57,8 @@ namespace ZombieFighter.Tests.Collections
             for (int Quarter = 0; Quarter < 6; Quarter++)
                 Loop.Animate(0.501f);
             Assert.Equal(new[] { "loop_a", "loop_a" }, Game.Played);
+            // The machine is the process's one: the shipped band plays song 0.
+            Loop.SetSong(0);
             Avatar.Dispose();
         }
     }

@@ -101,7 +101,7 @@ namespace ZombieFighter.Tests.Screens
     }
 
     [Collection("GraphicsDevice")]
-    public class ScreenTests : IClassFixture<ScreensGame>, IDisposable
+    public partial class ScreenTests : IClassFixture<ScreensGame>, IDisposable
     {
         Game1 Game;
         GameInstance GameInstance;
@@ -169,10 +169,22 @@ namespace ZombieFighter.Tests.Screens
             Until(() => Screen == MainLoopStates.MainMenu && GameInstance.Scene["menu_play_selected"].VisibleCheckResult);
         }
 
+        /// <summary>
+        /// A test that ends in the level leaves it as its mini menu's Main Menu does, and every
+        /// player is logged off, so the next test finds the band with nobody playing.
+        /// </summary>
         public void Dispose()
         {
             Guide.IsTrialMode = true;
             Loop.ExitRequest = false;
+            LevelRunningBase Level = (LevelRunningBase)Field(Loop, "CurrentLevel");
+            if (Screen == MainLoopStates.RunningGame)
+            {
+                Level.Result = LevelRunningBase.Results.Paused;
+                ScreensGame.Frame(Game);
+            }
+            for (int Controller = 0; Controller < 4; Controller++)
+                Level.PlayerLogOff(Controller);
         }
 
         [Fact]
