@@ -177,7 +177,6 @@ namespace ZombieFighter.Tests.Screens
         {
             Guide.IsTrialMode = true;
             Loop.ExitRequest = false;
-            LevelRunningBase Level = (LevelRunningBase)Field(Loop, "CurrentLevel");
             if (Screen == MainLoopStates.RunningGame)
             {
                 Level.Result = LevelRunningBase.Results.Paused;
