@@ -421,7 +421,7 @@ namespace GameObjects.Camera
                 float TestSpeed = MaxSpeed * DecelerationTime;
                 if (DistanceToTargetSqrd < TestSpeed * TestSpeed)
                 {
-                    Vvel = MaxSpeed * Utilities.FloatMath.Sqrt(DistanceToTargetSqrd) / TestSpeed;
+                    Vvel = MaxSpeed * (Utilities.FloatMath.Sqrt(DistanceToTargetSqrd) / TestSpeed);
                     VScaleVal = 1f / SecondsElapsed;
                 }
                 else
@@ -558,6 +558,11 @@ namespace GameObjects.Camera
         {
             GlobalCameraInfo.SetCamera(CameraInfo);
             Active = true;
+            if (CameraInfoMotionType == CameraInfoMotionTypes.PhysicsMove)
+            {
+                ((RigidBody)PhysicsBody).Frozen = false;
+                PhysicsBody.Enabled = true;
+            }
         }
         CameraInfoMotionTypes CameraInfoMotionType;
 
@@ -760,16 +765,17 @@ namespace GameObjects.Camera
         }
 
         /// <summary>
-        /// Applies the stored target once after each SetInstantInfo, then does nothing until Update
-        /// is set again.
+        /// Re-applies the stored position and target every frame; the body is placed only once
+        /// after each SetInstantInfo, until Update is set again.
         /// </summary>
         private void Animate_Instant(float SecondsElapsed)
         {
+            CameraInfo.SetPosition(TargetCameraInfo.Position);
+            CameraInfo.SetTarget(TargetCameraInfo.Target);
+
             if (!Update) return;
             Update = false;
 
-            CameraInfo.SetPosition(TargetCameraInfo.Position);
-            CameraInfo.SetTarget(TargetCameraInfo.Target);
             ((RigidBody)PhysicsBody).SetPosition(TargetCameraInfo.Position);
         }
     }
