@@ -79,8 +79,8 @@ namespace GameObjects.Entity
         public GameObject(GameInstance GameInstance)
         {
             this.GameInstance = GameInstance;
-            // Each constructor builds its own global sphere and, apart from the copy constructor,
-            // increments the loading count; Dispose decrements it.
+            // Each constructor builds its own global sphere and increments the loading count;
+            // Dispose decrements it.
             globalConnectionSphere = new ConnectionSphere("", 0.1f, this, true);
             GameInstance.CurrentLoadingCount_Incr(itemName);
         }
@@ -106,6 +106,7 @@ namespace GameObjects.Entity
             inheritedItemName = Base.inheritedItemName;
             UniqueName = Base.UniqueName;
             globalConnectionSphere = new ConnectionSphere("", 0.1f, this, true);
+            GameInstance.CurrentLoadingCount_Incr(itemName);
         }
 
         /// <summary>
