@@ -298,7 +298,7 @@ internal class AnimationSet {
 	private ExtendableArray<float> new_event_time = new ExtendableArray<float> (InitialEventCount);
 	
 	/// <summary>
-	/// The two spare sort buffers are taken by reference, so afterwards both sets share them. The
+	/// The two spare sort buffers are cleared and stay owned by this set alone. The
 	/// event lists are copied element by element.
 	/// </summary>
 	public void Clone(AnimationSet CloneSet) {
@@ -312,8 +312,8 @@ internal class AnimationSet {
 		merge_out_time = CloneSet.merge_out_time;
 		merge_timer = CloneSet.merge_timer;
 		merge_value = CloneSet.merge_value;
-		new_event_time = CloneSet.new_event_time;
-		new_time_event = CloneSet.new_time_event;
+		new_event_time.Clear();
+		new_time_event.Clear();
 		RunMode = CloneSet.RunMode;
 		StartTime = CloneSet.StartTime;
 		SpeedTweak = CloneSet.SpeedTweak;
