@@ -86,7 +86,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             // Registration goes under the same lock the animation thread holds, so a controller
             // never joins the list halfway through a pass. Keepers is sized to match so the pass
             // can copy survivors into it.
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 Controllers.Add(this);
 
@@ -518,6 +518,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         private static bool AnimationThreadActive = false;
         private static ExtendableArray<UltimateController> Controllers = new ExtendableArray<UltimateController>(100);
         private static ExtendableArray<UltimateController> Keepers = new ExtendableArray<UltimateController>(100);
+        private static readonly object ControllersLock = new object();
         public static void BeginAnimationThread(GameInstance GI)
         {
             if (AnimationThreadActive) throw new Exception("Double Start : AB Animation Thread");
@@ -546,7 +547,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         /// </summary>
         public static void AnimationThread(float SecondsElapsed)
         {
-            lock (Controllers)
+            lock (ControllersLock)
             {               
                 int i = 0;
 
@@ -584,7 +585,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         {
             int i = 0;
 
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 Keepers.ClearAndNull(null);
                 for (; i < Controllers.Count; i++)
@@ -656,7 +657,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             AnimationSet cur_set = GetAnimationSet(Animation, false, 0f, 0f, new List<AnimationTimeDelegateF>(), new List<float>(), false);
 
 
-            lock (Controllers)
+            lock (ControllersLock)
             {
                 for (int i = 0; i < _collection.AnimatedBones.Length; i++)
                 {
@@ -766,10 +767,16 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                 // stops at the first event still ahead.
                 if (!CurrentAnimation.looping)
                 {
+                    AnimationSet fired_set = CurrentAnimation;
                     while (tempEvents.Count > 0)
                     {
                         if (ani_time > tempTimes[0])
                         {
+                            if (fired_set.time_event.Count > 0)
+                            {
+                                fired_set.time_event.RemoveAt(0);
+                                fired_set.event_time.RemoveAt(0);
+                            }
                             tempEvents[0]();
                             tempEvents.RemoveAt(0);
                             tempTimes.RemoveAt(0);
@@ -811,7 +818,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             {
                 return true;
             }
-            if (last_ani_time < event_time && ani_time < last_ani_time)
+            if (ani_time < last_ani_time && (last_ani_time < event_time || ani_time > event_time))
             {
                 return true;
             }
