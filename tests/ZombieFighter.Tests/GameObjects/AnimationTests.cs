@@ -58,11 +58,19 @@ namespace ZombieFighter.Tests.GameObjects
             Bone._StartTimes = new float[] { 0, 1 };
             Bone._EndTimes = new float[] { 0, 1 };
             Bone._Data = new float[] { 1, 0, 0, 0, 0, 0, 0, S, 0, S, 0, 4, 2, 0 };
+            // Bone 2 has one key, at (1,2,3) from 0.5 s.
+            CompressedBone Late = new CompressedBone();
+            Late.Count = 1;
+            Late.Weight = 1;
+            Late._StartTimes = new float[] { 0.5f };
+            Late._EndTimes = new float[] { 0.5f };
+            Late._Data = new float[] { 1, 0, 0, 0, 1, 2, 3 };
             MemoryStream Stream = new MemoryStream();
             BinaryWriter Writer = new BinaryWriter(Stream);
-            Writer.Write("walk"); Writer.Write(1f); Writer.Write(2);
+            Writer.Write("walk"); Writer.Write(1f); Writer.Write(3);
             Writer.Write(true); Bone.Write(Writer, false);
             Writer.Write(false);
+            Writer.Write(true); Late.Write(Writer, false);
             Game.Files[GameFileUtilities.GetItemFileName(WalkName, GameItemTypes.Animation, Game.GameInstance)] = Stream.ToArray();
 
             GameAnimatedBody.UseCompressedBones = true;
@@ -79,6 +87,10 @@ namespace ZombieFighter.Tests.GameObjects
                 Assert.Equal(1f, Translation.Y, 4);
                 Assert.Equal(Math.Cos(Math.PI / 8), Rotation.W, 4);
                 Assert.Equal(Math.Sin(Math.PI / 8), Rotation.Y, 4);
+
+                // Before its first key a bone holds that key.
+                Walk.GetBoneTransform(2, 0.25f, Rotation, Translation);
+                Assert.Equal(3f, Translation.Z, 4);
             }
             finally
             {

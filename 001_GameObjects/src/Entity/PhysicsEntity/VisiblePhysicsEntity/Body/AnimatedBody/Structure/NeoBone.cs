@@ -160,8 +160,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                 if (KeyFrames[c].StartTime > timeInSeconds)
                 {
                     // First frame starting after the time ends the scan; the frame before it is
-                    // current. A time before frame 0's start gives -1.
-                    currentKeyFrame = c - 1;
+                    // current. A time before frame 0's start uses frame 0.
+                    currentKeyFrame = Math.Max(c - 1, 0);
                     break;
                 }
                 else
@@ -272,7 +272,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             {
                 if (CB.GetStartTime(c) > timeInSeconds)
                 {
-                    CB.currentKeyFrame = c - 1;
+                    CB.currentKeyFrame = Math.Max(c - 1, 0);
                     break;
                 }
                 else
