@@ -94,6 +94,10 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body
             {
                 primitive.Dispose(GameInstance.RenderController);
             }
+            if (VisibleArea != null)
+            {
+                VisibleArea.Dispose(GameInstance.RenderController);
+            }
         }
         public Boolean SphereCheck(MadMan3DPhysics.Body Body)
         {
