@@ -23,7 +23,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
             get { return ParticleMachines.BaseArray.Length; }
             set
             {
-                lock (ParticleMachines)
+                lock (ParticleMachinesLock)
                 {
                     ParticleMachines.SetBaseSize(value);
                     Keepers.SetBaseSize(value);
@@ -31,6 +31,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
             }
         }
         static bool ParticleThreadActive = false;
+        static readonly object ParticleMachinesLock = new object();
         static ExtendableArray<GameParticleMachine> ParticleMachines = new ExtendableArray<GameParticleMachine>();
         static ExtendableArray<GameParticleMachine> Keepers = new ExtendableArray<GameParticleMachine>();
 
@@ -43,7 +44,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         {
             ExtendableArray<GameParticleMachine> TempLevels;
 
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 // Keepers is reused from the last swap and must start empty, or survivors would be
                 // added twice.
@@ -78,7 +79,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         public static void ClearDisposed()
         {
             ExtendableArray<GameParticleMachine> TempLevels;
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 Keepers.ClearAndNull();
 
@@ -121,7 +122,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         /// </summary>
         void Init()
         {
-            lock (ParticleMachines)
+            lock (ParticleMachinesLock)
             {
                 ParticleMachines.Add(this);
                 Keepers.SetLength(ParticleMachines.BaseArray.Length);
