@@ -141,7 +141,7 @@ namespace GameObjects
 
         public override int GetHashCode()
         {
-            return GetString().GetHashCode();
+            return Name == null ? 0 : Name.GetHashCode();
         }
 
         /// <summary>
