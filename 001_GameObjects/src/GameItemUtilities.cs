@@ -50,6 +50,7 @@ namespace GameObjects
         {
             List<string> RetList = new List<string>();
             string path = GetItemDirectory(SubPath, Type, GameInstance);
+            if (CreateMissingDirs) Directory.CreateDirectory(path);
             string[] folders = Directory.GetDirectories(path);
             foreach (string folder in folders)
             {
@@ -72,6 +73,7 @@ namespace GameObjects
         {
             List<string> RetList = new List<string>();
             string path = GetItemDirectory(SubPath, Type, GameInstance);
+            if (CreateMissingDirs) Directory.CreateDirectory(path);
             string[] foldersandfiles = Directory.GetFiles(path);
             foreach (string fileorfolder in foldersandfiles)
             {
@@ -102,6 +104,7 @@ namespace GameObjects
         static void SubGetItemsRecursive(string SubPath, GameItemTypes Type, GameInstance GameInstance, List<EntityNameStruct> retList)
         {
             string path = GetItemDirectory(SubPath, Type, GameInstance);
+            if (CreateMissingDirs) Directory.CreateDirectory(path);
             string[] entities = Directory.GetFiles(path);
             foreach (string entity in entities)
             {
