@@ -34,6 +34,8 @@ namespace GameObjects
         private const int RenderLevelCount = 10;
 
         object SwapLock = new object();
+        object AnimateObjectsLock = new object();
+        object RenderObjectsLock = new object();
 
 
         
@@ -194,7 +196,7 @@ namespace GameObjects
 
 
 
-            lock (AnimateObjects_Temp) // main purpose is to just to prevent this from getting adjusted while we setup the dimensions
+            lock (AnimateObjectsLock) // main purpose is to just to prevent this from getting adjusted while we setup the dimensions
             {
                 if (AnimateUpdate)
                 {
@@ -259,7 +261,7 @@ namespace GameObjects
                 }
 
 
-                lock (RenderObjects)
+                lock (RenderObjectsLock)
                 {
                     if (RenderUpdate)
                     {
@@ -299,7 +301,7 @@ namespace GameObjects
             {
 
 
-                lock (RenderObjects)
+                lock (RenderObjectsLock)
                 {
 
                     if (RenderUpdate_Swap)
@@ -369,7 +371,7 @@ namespace GameObjects
             GatherAlphaMeshes();
 
    
-            lock (RenderObjects)
+            lock (RenderObjectsLock)
             {
 
 
@@ -378,7 +380,7 @@ namespace GameObjects
                 RenderObjects_Render = Temp2;
 
             }
-            lock (AnimateObjects_Temp)
+            lock (AnimateObjectsLock)
             {
                 ExtendableArray<GameObject> Temp = AnimateObjects_Animate;
                 AnimateObjects_Animate = AnimateObjects_Temp;
@@ -401,7 +403,7 @@ namespace GameObjects
             {
                 AnimateObjects_Working.Clear();
                 QuadTree.VisibleCheck(AnimateObjects_Working);
-                lock (AnimateObjects_Temp) //should be ok because the main thread only locks this to just check simple boolean
+                lock (AnimateObjectsLock) //should be ok because the main thread only locks this to just check simple boolean
                 {
                     AnimateUpdate = true;
                     ExtendableArray<GameObject> Temp = AnimateObjects_Temp;
@@ -429,7 +431,7 @@ namespace GameObjects
                 }
 
 
-                lock (RenderObjects) //should be ok because the main thread only locks this to just check simple boolean
+                lock (RenderObjectsLock) //should be ok because the main thread only locks this to just check simple boolean
                 {
                     RenderUpdate = true;
                     ExtendableArray<AlphaMeshClass>[] Temp = RenderObjects;
