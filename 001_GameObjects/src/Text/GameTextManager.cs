@@ -58,14 +58,18 @@ public class GameTextManager {
 			float SubWordLength = 0;
 			SubWord.Clear();
 			int i=0;
-			// This loop always leaves at least the last letter for the next line, so every pass
-			// moves some letters forward.
+			// This loop always leaves at least the last letter for the next line. If not even one
+			// letter fits on an empty line, the rest of the word is placed there whole.
 			while (i<TempWord_A.Count-1 && Cursor.X + SubWordLength + GetLetterSpacing(CurrentFontInfo, LetterSize, TempWord_A[i]) < Size.X) {
 				SubWordLength += GetLetterSpacing(CurrentFontInfo, LetterSize, TempWord_A[i]);
 				
 				SubWord.Add(TempWord_A[i]);
 				
 				++i;
+			}
+			
+			if (i == 0 && Cursor.X == 0) {
+				break;
 			}
 			
 			// This recursion does not loop again, because SubWord was built to fit within the
