@@ -144,6 +144,10 @@ namespace MadManWaveSound.SoundEffectVersion
             string SoundEffectName = soundFile.Substring(0, soundFile.Length - 4);
             SoundEffect = BinaryContentLoader.Load<SoundEffect>(SoundEffectName);
 
+            if (SoundEffect == null)
+            {
+                return null;
+            }
             return new SoundEffectWrapper(SoundEffect);
         }
 
@@ -400,6 +404,7 @@ namespace MadManWaveSound.SoundEffectVersion
         private float _Pan;
         private float _Pitch;
         private bool internal_IsPaused;
+        private bool prepped;
 
         /// <summary>
         /// Each resource holds one reference on the wrapper. Dispose releases it, and the last
@@ -529,9 +534,14 @@ namespace MadManWaveSound.SoundEffectVersion
                 SoundEffectInstance = SoundEffectWrapper.SoundEffect.CreateInstance();
                 SoundEffectInstance.IsLooped = Looping;
             }
+            if (prepped)
+            {
+                SoundEffectInstance.IsLooped = Looping;
+                prepped = false;
+            }
 
             // IsLooped is fixed when the instance is created, so a later call with the other
-            // Looping value throws. A prepped instance starts non-looped.
+            // Looping value throws. A prepped instance takes its Looping value on the first Play.
             if (SoundEffectInstance.IsLooped != Looping)
             {
                 throw new Exception("Sound Resource Loop Mismatch");
@@ -583,6 +593,7 @@ namespace MadManWaveSound.SoundEffectVersion
             if (SoundEffectInstance == null)
             {
                 SoundEffectInstance = SoundEffectWrapper.SoundEffect.CreateInstance();
+                prepped = true;
             }
             else
             {

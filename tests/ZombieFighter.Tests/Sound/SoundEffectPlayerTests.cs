@@ -59,10 +59,15 @@ namespace ZombieFighter.Tests.Sound
             XBOXSoundPlayer Player = new XBOXSoundPlayer(new ToneLoader());
             int Looped = Player.LoadSound("loop.wav");
             int Once = Player.LoadSound("once.wav");
+            int Prepped = Player.LoadSound("prepped.wav");
             Player.PlaySound(Looped, true, false);
             Player.PlaySound(Once, false, false);
+            // A sound prepared ahead, as a riff is, loops when its first play asks for it.
+            Player.PrepSound(Prepped);
+            Player.PlaySound(Prepped, true, false);
             Thread.Sleep(400);
             Assert.True(Player.SoundIsPlaying(Looped));
+            Assert.True(Player.SoundIsPlaying(Prepped));
             Assert.False(Player.SoundIsPlaying(Once));
             Player.StopAllSounds();
         }
