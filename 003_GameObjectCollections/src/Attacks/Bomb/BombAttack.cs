@@ -96,6 +96,7 @@ namespace GameObjectCollections.Attacks.Bomb
         private Vector3Class tempV2 = Vector3Class.Create();
 
         private bool Deactivated;
+        private int launchId;
         private bool BlastFinished = true;
         private bool GroundCollide;
 
@@ -140,8 +141,8 @@ namespace GameObjectCollections.Attacks.Bomb
                 BlastLight.Enabled = false;
             if (Splatter != null)
                 Splatter.Enabled = false;
-            // The handlers are stored once in fields, so every timer registration reuses the same
-            // delegate instances.
+            // The handlers are stored once in fields, so the blast and light timer registrations
+            // reuse the same delegate instances.
             OnBlastEndDel = OnBlastEnd;
             OnBlastBeginDel = OnBlastBegin;
             OnLightsOffDel = OnLightsOff;
@@ -195,8 +196,11 @@ namespace GameObjectCollections.Attacks.Bomb
 
              
             // The explosion happens FuseTime seconds from now, and the timer is not removed by
-            // Deactivate. Cancelling works only through the Deactivated check in OnBlastBegin.
-            GameInstance.EventTimer.AddEvent(OnBlastBeginDel, FuseTime);
+            // Deactivate. Cancelling works through the Deactivated check in OnBlastBegin, and a
+            // timer from an earlier launch is ignored because its launch id no longer matches.
+            int thisLaunch = ++launchId;
+            EventTimer.EventTimerElapsedDelegateF fuseDel = () => { if (thisLaunch == launchId) OnBlastBegin(); };
+            GameInstance.EventTimer.AddEvent(fuseDel, FuseTime);
             
 
             // set the bomb's position 
