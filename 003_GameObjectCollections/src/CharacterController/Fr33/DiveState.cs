@@ -58,7 +58,7 @@ namespace GameObjectCollections.CharacterController.Fr33
             // Upward goal is the set dive speed plus the current vertical speed, so a dive started
             // while rising lifts further. Example: 150 + 10 = 160.
             float mag = DiveYSpeed + tempV.Y;
-            Character.SetGoalVelocityY(1, mag);
+            Character.SetGoalVelocityY(mag, 1);
 
             this.Character.CharacterNode.GetVelocity(GoalVelocity);
             GoalVelocity.Y = 0;
