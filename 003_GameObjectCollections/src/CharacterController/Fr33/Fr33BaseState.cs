@@ -214,7 +214,7 @@ namespace GameObjectCollections.CharacterController.Fr33
                 LedgeClimbState.LedgeIV = Fr33Character.GetIV(InteractiveVolumeTypes.Ledge);
                 // Difference between the top of the character's bounds and the top of the ledge
                 // volume; above MaxLedgeClimbHeight the ledge is too high to climb.
-                float DeltaHeight = ((RigidBody)Fr33Character.CharacterNode.PhysicsBody).AABB_max.Y - ((RigidBody)LedgeClimbState.LedgeIV.Volume.PhysicsBody).AABB_max.Y;
+                float DeltaHeight = ((RigidBody)LedgeClimbState.LedgeIV.Volume.PhysicsBody).AABB_max.Y - ((RigidBody)Fr33Character.CharacterNode.PhysicsBody).AABB_max.Y;
                 if (DeltaHeight > Fr33ControllerDefinition.MaxLedgeClimbHeight)
                     return false;
 
