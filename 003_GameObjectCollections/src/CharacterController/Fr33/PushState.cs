@@ -93,8 +93,8 @@ namespace GameObjectCollections.CharacterController.Fr33
             }
             this.Character.CharacterNode.PhysicsBody.GetGravityVector(tempV);
             // Force scales with friction, mass and gravity, so the push keeps pace with surface
-            // drag. Gravity Y is negative, so mag is negative when friction is positive.
-            float mag = this.Character.GroundFriction * 3f * this.Character.CharacterNode.PhysicsBody.Mass * tempV.Y;
+            // drag. Gravity Y is negative, so it is negated to keep mag positive when friction is positive.
+            float mag = this.Character.GroundFriction * 3f * this.Character.CharacterNode.PhysicsBody.Mass * -tempV.Y;
             GoalVelocity.X *= mag; GoalVelocity.Z *= mag;
             // Y is cleared so pushing never lifts or presses the body.
             GoalVelocity.Y = 0;
