@@ -113,7 +113,7 @@ namespace GameObjectCollections.CharacterController
 					LastGroundedPosition.SetValue (CharacterNode.Position);
 					OnMovingPlatform = null;
 				} else {
-					if ((GameObject.ItemType == GameItemTypes.Collection) && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.MovingPlatform) {
+					if ((GameObject.TopLevelParent is BaseCollection) && ((BaseCollection)GameObject.TopLevelParent).CollectionType == CollectionTypes.MovingPlatform) {
 						OnMovingPlatform = (GameObject.TopLevelParent as GameMovingPlatform);
 					}
 				}
