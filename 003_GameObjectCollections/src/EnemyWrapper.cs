@@ -309,10 +309,13 @@ namespace GameObjectCollections
             }
 
             // The first pooled character is moved to the wrapper so its box can serve as the spawn
-            // box. This needs at least one character in the entry; with a Count of zero on a new
+            // box. This is skipped while the entry has no character; with a Count of zero on a new
             // name Existing is empty.
-            LoadedEnemies[Index].Existing[0].SetPosition(AABBPosition);
-            LoadedEnemies[Index].Existing[0].CharacterNode.AxisAlignedBoundingBox(GetAABBMin, GetAABBMax);
+            if (LoadedEnemies[Index].Existing.Count > 0)
+            {
+                LoadedEnemies[Index].Existing[0].SetPosition(AABBPosition);
+                LoadedEnemies[Index].Existing[0].CharacterNode.AxisAlignedBoundingBox(GetAABBMin, GetAABBMax);
+            }
 
             return Index;
         }
@@ -384,6 +387,7 @@ namespace GameObjectCollections
         internal static void StaticDispose()
         {
             Overflow = 0;
+            StaticMonitorObject = null;
 
             for (int i = 0; i < LoadedEnemies.Count; i++)
             {
