@@ -320,6 +320,7 @@ namespace GameObjectCollections.Gun
             NodeIndices[NodeIndex_GunAccessory] = AddObject(GunAccessory, CollectionTypes.Accessory);
             NodeIndices[NodeIndex_Projectile] = AddObject(Projectile, CollectionTypes.ProjectileAttack);
             FireSound = new SoundWrapper(GameInstance, new EntityNameStruct(null, null));
+            Auto_BGFireSound = new SoundWrapper(GameInstance, new EntityNameStruct(null, null));
             Init();
         }
 
@@ -328,6 +329,7 @@ namespace GameObjectCollections.Gun
         {
             NodeIndices[NodeIndex_Projectile] = AddObject(Projectile, CollectionTypes.ProjectileAttack);
             FireSound = new SoundWrapper(GameInstance, new EntityNameStruct(null, null));
+            Auto_BGFireSound = new SoundWrapper(GameInstance, new EntityNameStruct(null, null));
             Init();
         }
         public string ProjectileConnection;
@@ -969,8 +971,8 @@ namespace GameObjectCollections.Gun
                 // The required vertical rate is the height difference minus the drop over the
                 // flight time, divided by that time. The flight time is 0 when the target is
                 // straight above or below.
-                var ytime = (Target.Y- Position.Y - grav.Y* time * time) / time;
-                tempV.Y = -temp * ytime / Projectile.Speed;
+                var ytime = (Target.Y- Position.Y - 0.5F * grav.Y* time * time) / time;
+                tempV.Y = temp * ytime / Projectile.Speed;
             }
             Result.SetValue(tempV);
             Result.Normalize();
