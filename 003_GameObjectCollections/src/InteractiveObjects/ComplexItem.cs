@@ -71,7 +71,7 @@ namespace GameObjectCollections.InteractiveObjects
         public virtual void Animate(float SecondsElapsed)
         { }
         public virtual void ItemRemoved(int RemIndex)
-        { }
+        { if (Index > RemIndex) { Index--; } }
         public virtual void OnVisibleCheckResultChanged(bool VisibleCheckResult)
         { }
         public virtual void AxisAlignedBoundingBox(Vector3Class Min, Vector3Class Max)
@@ -137,6 +137,7 @@ namespace GameObjectCollections.InteractiveObjects
         /// </summary>
         public override void ItemRemoved(int RemIndex)
         {
+            base.ItemRemoved(RemIndex);
             if (ConnectionIndex == RemIndex) { ConnectionIndex = -1; }
             if (ConnectionIndex > RemIndex) { ConnectionIndex--; }
         }
