@@ -410,10 +410,9 @@ namespace GameObjectCollections.InteractiveObjects
                 {
                     RigidObjIndices[i]--;
                 }
-                if (RigidObjIndices[i] == Index)
+                else if (RigidObjIndices[i] == Index)
                 {
                     ThisIndex = i;
-                    GO = RigidObj(i);
                 }
             }
             if (ThisIndex >= 0)
