@@ -52,6 +52,7 @@ namespace GameObjectCollections.InteractiveObjects
         private Vector3Class FinalPosition = Vector3Class.Create();
         private Vector3Class tempV = Vector3Class.Create();
         private Vector3Class tempV2 = Vector3Class.Create();
+        private Vector3Class UnitDirection = Vector3Class.Create();
 
         private bool TriggerActive;
         private bool MoveStarted;
@@ -166,14 +167,17 @@ namespace GameObjectCollections.InteractiveObjects
                     ((MadMan3DPhysics.RigidBody)PhysicsBody).SetGravityVector(tempV);
                     MoveTimer = 0;
 
-                    // Average speed for each leg, e.g. magnitude 6 over 3 seconds gives 2 units
+                    // Average speed for each leg, e.g. a travel of 6 over 3 seconds gives 2 units
                     // per second.
-                    MoveToVelocity = MoveMagnitude / MoveToTime;
-                    MoveBackVelocity = MoveMagnitude / MoveBackTime;
+                    float travel; Vector3Class.Dot(MoveDirection, MoveDirection, out travel);
+                    travel = (float)Math.Sqrt(travel) * MoveMagnitude;
+                    MoveToVelocity = travel / MoveToTime;
+                    MoveBackVelocity = travel / MoveBackTime;
 
-                    // Normalized after the end point is computed; later distance checks project
-                    // onto this unit vector.
-                    MoveDirection.Normalize();
+                    // A unit copy is taken after the end point is computed; later distance checks
+                    // project onto this unit vector.
+                    UnitDirection.SetValue(MoveDirection);
+                    UnitDirection.Normalize();
                 }
 
                 MoveToPreBuffer = Math.Min(MoveToPreBuffer, MoveToTime / 2f);
@@ -309,7 +313,7 @@ namespace GameObjectCollections.InteractiveObjects
             MoveTimer += SecondsElapsed;
 
             tempV.SetAs_Subtract(GoalPosition, GameObject.Position);
-            float distanceToGoal; Vector3Class.Dot(tempV, MoveDirection, out distanceToGoal);
+            float distanceToGoal; Vector3Class.Dot(tempV, UnitDirection, out distanceToGoal);
             // MoveSign makes this work both ways: a non-positive projection means the goal is
             // reached or passed.
             if (distanceToGoal * MoveSign <= 0)
