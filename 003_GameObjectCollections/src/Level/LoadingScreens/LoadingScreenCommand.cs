@@ -52,6 +52,7 @@ namespace GameObjectCollections.Level.LoadingScreens
         /// are created once and rendering must not overlap between commands.
         /// </summary>
         static protected ShaderInfo RenderShader;
+        static private int RenderShaderUsers;
         static protected MatrixClass RenderMatrix = MatrixClass.Create();
         static public Vector2Class RenderLocation = new Vector2Class();
         static public Vector2Class RenderSize = new Vector2Class();
@@ -82,6 +83,7 @@ namespace GameObjectCollections.Level.LoadingScreens
                 RenderShader.ZBuffer = ZBuffer.None;
                 RenderShader.Initialize(GameInstance.RenderController);
             }
+            RenderShaderUsers++;
 
             TextureID = GameInstance.RenderController.LoadStandardTexture(ref TextureName, 1);
         }
@@ -90,9 +92,11 @@ namespace GameObjectCollections.Level.LoadingScreens
         {
             GameInstance.RenderController.FreeTexture(TextureID);
 
-            // Disposing any one command frees the shared shader; the next Init recreates it.
-            if (RenderShader != null)
+            // Disposing the last command in use frees the shared shader; the next Init recreates it.
+            RenderShaderUsers--;
+            if (RenderShader != null && RenderShaderUsers <= 0)
             {
+                RenderShaderUsers = 0;
                 RenderShader.BaseTextureID = -1;
                 RenderShader.Dispose(GameInstance.RenderController);
                 RenderShader = null;
