@@ -460,7 +460,7 @@ namespace GameObjectCollections.MovingPlatform
                 }
                 else
                 {
-                    start.SetValue(Nodes[PathNode + 1].Position);
+                    start.SetValue(Nodes[(PathNode + 1) % Nodes.Count].Position);
                     end.SetValue(Nodes[PathNode].Position);
                 }
             }
