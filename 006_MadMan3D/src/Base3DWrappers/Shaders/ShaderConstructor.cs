@@ -2278,7 +2278,7 @@ if(UseNormalVertexOffset)
     output.posWorld = GetPosWorld(position, World);
     output.position = GetPosition(output.posWorld, ViewProj3D);
 
-    output.tangent = tangent;
+    output.tangent = normalize(mul(float4(tangent.xyz, 0), World).xyz);
 
     output.normal = normalize(mul(float4(normal.xyz, 0), World).xyz);
     output.texCoords = input.texCoords;
