@@ -317,9 +317,9 @@ namespace MadMan3D.Rendering
         public override void Resize(SizeClass Size)
         {
             DeviceManager.TextureManager.Resize(InitialLuminanceTexture, DeviceManager.Device, Size.Width, Size.Height);
-            // These calls resize the 1x1 luminance targets to full screen size.
-            DeviceManager.TextureManager.Resize(FinalLuminanceTexture, DeviceManager.Device, Size.Width, Size.Height);
-            DeviceManager.TextureManager.Resize(LastLuminanceTexture, DeviceManager.Device, Size.Width, Size.Height);
+            // The luminance targets stay 1x1 regardless of screen size.
+            DeviceManager.TextureManager.Resize(FinalLuminanceTexture, DeviceManager.Device, 1, 1);
+            DeviceManager.TextureManager.Resize(LastLuminanceTexture, DeviceManager.Device, 1, 1);
 
             for (int a = 0; a < DownScaleTextures.Length; a++)
             {
