@@ -32,8 +32,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadMeshManager
             FaceCount = numFaces;
             Stride = vertexStride;
             VertexDeclaration = null;
-            // Retries until creation succeeds, so a format the device always rejects makes this
-            // loop forever.
+            // Creation is attempted once; a format the device rejects throws to the caller.
             while (VertexDeclaration == null)
                 try
                 {
@@ -42,6 +41,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadMeshManager
                 catch (Exception)
                 {
                     VertexDeclaration = null;
+                    throw;
                 }
 
             // Sized from the whole Vertices array, not from VerticesLength, so only part of the
