@@ -1068,8 +1068,8 @@ namespace MadMan3D.Rendering
                 RedrawShader.BaseTextureID = PreHDRTarget;
                 RedrawShader.TextureUpdate = true;
                 PostProcessRender(RedrawShader, FullScreenRenderWorld);
-                // The world matrix is left as it is between full-screen redraws.
-                RedrawShader.WorldUpdate = false;
+                // The world matrix is set again on the next full-screen redraw.
+                RedrawShader.WorldUpdate = true;
                 RedrawShader.AlphaUpdate = false;
             }
             RenderMode = RenderModes.Post;
