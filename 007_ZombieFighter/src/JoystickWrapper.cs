@@ -186,9 +186,9 @@ namespace ZombieFighter
 
 			switch (GCUtilities.GlobalRumbleEnable)
 			{
-				// Off lets every request through, just like Full.
+				// Off drops every request.
 				case GCUtilities.GlobalRumbleStates.Off:
-					break;
+					return;
 
 				case GCUtilities.GlobalRumbleStates.Minimal:
 					if (VibroClass.Priority != VibroPriority.Immediate)

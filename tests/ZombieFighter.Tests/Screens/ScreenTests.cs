@@ -330,6 +330,9 @@ namespace ZombieFighter.Tests.Screens
             // The standard rumble setting lets only high-priority rumbles through.
             GCUtilities.GlobalRumbleEnable = GCUtilities.GlobalRumbleStates.Standard;
             Game.Vibrate(new VibroClass { Priority = VibroPriority.Mid, ControllerIndex = 0 });
+            // Off lets none through.
+            GCUtilities.GlobalRumbleEnable = GCUtilities.GlobalRumbleStates.Off;
+            Game.Vibrate(new VibroClass { Priority = VibroPriority.Immediate, Duration = 1, ControllerIndex = 0 });
             GCUtilities.GlobalRumbleEnable = GCUtilities.GlobalRumbleStates.Full;
             Assert.True(Left(0) < 0);
         }
