@@ -39,6 +39,7 @@ namespace GameObjectCollections.InteractiveObjects
         /// </summary>
         public override void ItemRemoved(int RemIndex)
         {
+            base.ItemRemoved(RemIndex);
             if (JointOtherBodyIndex == RemIndex)
                 JointOtherBodyIndex = -1;
             if (JointOtherBodyIndex > RemIndex)
