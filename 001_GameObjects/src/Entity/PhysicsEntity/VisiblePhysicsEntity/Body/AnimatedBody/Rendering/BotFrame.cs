@@ -26,6 +26,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         public int[] meshIndices = null;
         public MatrixClass[] BoneMatrices = null;
         private MatrixClass[] TempBoneMatrices = null;
+        private readonly object BoneMatricesLock = new object();
         private MatrixClass[] RenderBoneMatrices = null;
         private bool BoneMatrixUpdate = false;
 
@@ -218,9 +219,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             if (TempBoneMatrices != null)
             {
                 MatrixClass[] Swap;
-                // The lock is taken on the array object that is about to be swapped. Both methods
-                // lock whatever TempBoneMatrices refers to when each call starts.
-                lock (TempBoneMatrices)
+                // Both methods take the same lock object, which is never swapped.
+                lock (BoneMatricesLock)
                 {
                     Swap = BoneMatrices;
                     BoneMatrices = TempBoneMatrices;
@@ -244,7 +244,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
             else
             {
                 MatrixClass[] Swap;
-                lock (TempBoneMatrices)
+                lock (BoneMatricesLock)
                 {
                     if (BoneMatrixUpdate)
                     {
