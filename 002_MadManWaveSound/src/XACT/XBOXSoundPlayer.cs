@@ -233,7 +233,7 @@ namespace MadManWaveSound.XACT
 
         public void DebugLoopTest(int SoundID)
         {
-            LoadedSounds[SoundID].testo(true);
+            LoadedSounds[SoundID].DebugLoopTest(true);
 
         }
 
@@ -336,7 +336,7 @@ namespace MadManWaveSound.XACT
             InitPanTest();
         }
 
-        public void testo(bool looping)
+        public void DebugLoopTest(bool looping)
         {
        
         }

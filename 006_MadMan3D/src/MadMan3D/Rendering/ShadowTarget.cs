@@ -115,16 +115,16 @@ namespace MadMan3D.Rendering
             Vector3Class ProjectionDimensions = this.ShadowMapDimensions;
             Vector3Class LightPosition = this.ShadowLightPosition;
             // Global Light View Proj
-            float YY0 = Center.X - ProjectionDimensions.X;
-            float YY1 = Center.X + ProjectionDimensions.X;
-            float XX = Center.Z - ProjectionDimensions.Z;
-            float ZZ = Center.Z + ProjectionDimensions.Z;
+            float MinX = Center.X - ProjectionDimensions.X;
+            float MaxX = Center.X + ProjectionDimensions.X;
+            float MinZ = Center.Z - ProjectionDimensions.Z;
+            float MaxZ = Center.Z + ProjectionDimensions.Z;
 
             // calculate Shortest Distance (max distance)
-            float ShortDist = Math.Abs(LightPosition.X - YY0) + Math.Abs(LightPosition.Z - XX);
-            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - YY1) + Math.Abs(LightPosition.Z - XX));
-            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - YY0) + Math.Abs(LightPosition.Z - ZZ));
-            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - YY1) + Math.Abs(LightPosition.Z - ZZ));
+            float ShortDist = Math.Abs(LightPosition.X - MinX) + Math.Abs(LightPosition.Z - MinZ);
+            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - MaxX) + Math.Abs(LightPosition.Z - MinZ));
+            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - MinX) + Math.Abs(LightPosition.Z - MaxZ));
+            ShortDist = Math.Max(ShortDist, Math.Abs(LightPosition.X - MaxX) + Math.Abs(LightPosition.Z - MaxZ));
             
             // Adds the height from the light down to the bottom of the volume, so the example
             // above gives 40 + 130 = 170 as the far plane.
@@ -150,17 +150,17 @@ namespace MadMan3D.Rendering
             // Shadow Map Clip Planes 
             // Planes Face into Center
             
-            GlobalTempValues.RenderThread.TempVector3_1.SetValue(YY0,0,0);
+            GlobalTempValues.RenderThread.TempVector3_1.SetValue(MinX,0,0);
             GlobalTempValues.RenderThread.TempVector3_2.SetValue(1,0,0);
             ShadowMapClipPlanes[0].SetFromPointNormal(GlobalTempValues.RenderThread.TempVector3_1, GlobalTempValues.RenderThread.TempVector3_2);
-            GlobalTempValues.RenderThread.TempVector3_1.SetValue(YY1,0,0);
+            GlobalTempValues.RenderThread.TempVector3_1.SetValue(MaxX,0,0);
             GlobalTempValues.RenderThread.TempVector3_2.SetValue(-1,0,0);    
             ShadowMapClipPlanes[1].SetFromPointNormal(GlobalTempValues.RenderThread.TempVector3_1, GlobalTempValues.RenderThread.TempVector3_2);
             
-            GlobalTempValues.RenderThread.TempVector3_1.SetValue(0,0,XX);
+            GlobalTempValues.RenderThread.TempVector3_1.SetValue(0,0,MinZ);
             GlobalTempValues.RenderThread.TempVector3_2.SetValue(0,0,1);          
             ShadowMapClipPlanes[2].SetFromPointNormal(GlobalTempValues.RenderThread.TempVector3_1, GlobalTempValues.RenderThread.TempVector3_2);
-            GlobalTempValues.RenderThread.TempVector3_1.SetValue(0,0,ZZ);
+            GlobalTempValues.RenderThread.TempVector3_1.SetValue(0,0,MaxZ);
             GlobalTempValues.RenderThread.TempVector3_2.SetValue(0,0,-1);            
             ShadowMapClipPlanes[3].SetFromPointNormal(GlobalTempValues.RenderThread.TempVector3_1, GlobalTempValues.RenderThread.TempVector3_2);
         }

@@ -17,7 +17,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ReflectionPlane
     /// </summary>
     public class GameReflectionPlane : GameVisiblePhysicsEntity
     {
-        public    static Boolean Testo = true;
+        public    static Boolean ReflectionsEnabled = true;
         public ShaderInfo Shader;
         public SizeClass ReflectionResolution;
         public GameReflectionPlane(GameInstance GameInstance) : base(GameInstance)
@@ -159,7 +159,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ReflectionPlane
         }
         public override bool UseDrawOrder(DrawOrder DrawOrder)
         {
-            if (!Testo)
+            if (!ReflectionsEnabled)
             {
                 return false;
             }

@@ -69,8 +69,8 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
 
             this.boneCount = breader.ReadInt32();
 
-            bool anyleName = breader.ReadBoolean();
-            if(anyleName)
+            bool hasName = breader.ReadBoolean();
+            if(hasName)
             {
                 this.name = breader.ReadString();
             }

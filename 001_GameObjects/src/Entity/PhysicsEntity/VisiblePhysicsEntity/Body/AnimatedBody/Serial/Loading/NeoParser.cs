@@ -228,9 +228,9 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
                             }
                         }
 
-                        Vector3Class abc = Vector3Class.Create(x, y, z);
-                        Vector3Class def = Vector3Class.Create(position_x, position_y, position_z);
-                        NeoKeyFrame keyFrame = new NeoKeyFrame(time, abc, def);
+                        Vector3Class rotation = Vector3Class.Create(x, y, z);
+                        Vector3Class translation = Vector3Class.Create(position_x, position_y, position_z);
+                        NeoKeyFrame keyFrame = new NeoKeyFrame(time, rotation, translation);
                         keyFrames.Add(keyFrame);
 
                         str = GetUnpaddedLine();
