@@ -319,17 +319,17 @@ namespace GameMainLoop
                 // One pass over the scene does two things. It finds the single LevelCamera and
                 // throws if there are two or none. It also collects the particle machines whose
                 // names start with "pyro", disabled, into PyroPMs.
-                foreach (GameObject ShittyNode in GameInstance.Scene.GetNodes())
+                foreach (GameObject Node in GameInstance.Scene.GetNodes())
                 {
-                    if (ShittyNode is LevelCamera)
+                    if (Node is LevelCamera)
                     {
                         if (LevelCamera != null) throw new Exception("Logic error jkldh98");
-                        LevelCamera = (LevelCamera)ShittyNode;
+                        LevelCamera = (LevelCamera)Node;
                     }
-                    if (ShittyNode.ItemType == GameItemTypes.ParticleMachine_01D && ShittyNode.UniqueName.StartsWith("pyro") == true)
+                    if (Node.ItemType == GameItemTypes.ParticleMachine_01D && Node.UniqueName.StartsWith("pyro") == true)
                     {
-                        ShittyNode.Enabled = false;
-                        PyroPMs.Add(ShittyNode.AsParticleMachine);
+                        Node.Enabled = false;
+                        PyroPMs.Add(Node.AsParticleMachine);
                     }
 
                 }

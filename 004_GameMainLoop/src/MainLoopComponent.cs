@@ -683,13 +683,13 @@ namespace GameMainLoop
         {
             // The walk-in finishes only once every character slot, not only the active ones,
             // reports that its enter animation is done.
-            bool hurp = true;
+            bool allEntered = true;
             for (int f = 0; f < MainLoopComponent.Running_Players.Length; f++)
             {
                 if (!MainLoopComponent.Running_Players[f].EnterAnimationFinished)
-                    hurp = false;
+                    allEntered = false;
             }
-            finished = hurp;
+            finished = allEntered;
             
             // The step order matters. Collisions from the last frame are released before physics
             // runs, and release events are queued again after the scene animates.

@@ -850,7 +850,7 @@ namespace GameObjectCollections.CharacterController
         {
             float Temp = 0;
             bool AmIClosest = true;
-            Bubble Iever = null;
+            Bubble TargetBubble = null;
             float GoalDistance = float.MaxValue;
             for (int i = 0; i < Bubbles.BubbleCount; i++)
             {
@@ -879,7 +879,7 @@ namespace GameObjectCollections.CharacterController
                     if (PartnerDistance >= Temp)
                     {
                         GoalDistance = Temp;
-                        Iever = B;
+                        TargetBubble = B;
                     }
                 }
             }
@@ -890,7 +890,7 @@ namespace GameObjectCollections.CharacterController
             // With no reachable ball, or when the nearest one is over the net, the AI heads back
             // to its home spot. Once it is within 0.7 of that spot while facing away from the net,
             // it aims 0.7 toward the net so it turns around.
-            if (Iever == null || Math.Sign(Iever.BubbleBody.Position.Z) != Math.Sign(Sign))
+            if (TargetBubble == null || Math.Sign(TargetBubble.BubbleBody.Position.Z) != Math.Sign(Sign))
             {
                 #region go to the spawning position
                 AI_GoalPosition.SetValue(0, 0, 0.5f * AI_FieldLength * Math.Sign(Sign));
@@ -917,9 +917,9 @@ namespace GameObjectCollections.CharacterController
             }
             else
             {
-                Iever.BubbleBody.GetVelocity(AI_BubbleVelocity);
-                Iever.BubbleBody.GetPosition(AI_BubblePosition);
-                AI_BubbleRadius = Iever.BubbleBody.PhysicsBody.BoundingRadius;
+                TargetBubble.BubbleBody.GetVelocity(AI_BubbleVelocity);
+                TargetBubble.BubbleBody.GetPosition(AI_BubblePosition);
+                AI_BubbleRadius = TargetBubble.BubbleBody.PhysicsBody.BoundingRadius;
                 int DashResult;
                 // Priority is super jump, then jump, then dash. If none of them applies, the held
                 // buttons are released and the bug walks toward where the ball will be.
@@ -1195,7 +1195,7 @@ namespace GameObjectCollections.CharacterController
         /// </summary>
         private void AnimateAI_Easy(float SecondsElapsed)
         {
-            Bubble Iever = null;
+            Bubble TargetBubble = null;
             float GoalDistance = float.MaxValue;
             for (int i = 0; i < Bubbles.BubbleCount; i++)
             {
@@ -1216,7 +1216,7 @@ namespace GameObjectCollections.CharacterController
                     if (PartnerDistance >= Temp)
                     {
                         GoalDistance = Temp;
-                        Iever = B;
+                        TargetBubble = B;
                     }
                 }
             }
@@ -1224,7 +1224,7 @@ namespace GameObjectCollections.CharacterController
             float Sign = 1;
             if (PositionType == PositionTypes.Negative)
                 Sign = -Sign;
-            if (Iever == null || Math.Sign(Iever.BubbleBody.Position.Z) != Math.Sign(Sign))
+            if (TargetBubble == null || Math.Sign(TargetBubble.BubbleBody.Position.Z) != Math.Sign(Sign))
             {
                 #region go to the spawning position
                 AI_GoalPosition.SetValue(0, 0, 0.5f * AI_FieldLength * Math.Sign(Sign));
@@ -1252,9 +1252,9 @@ namespace GameObjectCollections.CharacterController
             }
             else
             {
-                Iever.BubbleBody.GetVelocity(AI_BubbleVelocity);
-                Iever.BubbleBody.GetPosition(AI_BubblePosition);
-                AI_BubbleRadius = Iever.BubbleBody.PhysicsBody.BoundingRadius;
+                TargetBubble.BubbleBody.GetVelocity(AI_BubbleVelocity);
+                TargetBubble.BubbleBody.GetPosition(AI_BubblePosition);
+                AI_BubbleRadius = TargetBubble.BubbleBody.PhysicsBody.BoundingRadius;
                 if (JumpCheck(Sign, Position, AI_BubblePosition, AI_BubbleVelocity))
                 {
                     ButtonDown(UserInputButtons.A);

@@ -403,9 +403,9 @@ namespace GameObjectCollections.Gun
                 if (CollectionNodes[i] is ProjectileAttack)
                 {
                     CollectionNodes[i].Dispose();
-                    var newlist = CollectionNodes;
+                    var oldNodes = CollectionNodes;
                     CollectionNodes = new GameObject[i];
-                    Array.Copy(newlist, CollectionNodes, i);
+                    Array.Copy(oldNodes, CollectionNodes, i);
                     break;
                 }
             }
@@ -971,8 +971,8 @@ namespace GameObjectCollections.Gun
                 // The required vertical rate is the height difference minus the drop over the
                 // flight time, divided by that time. The flight time is 0 when the target is
                 // straight above or below.
-                var ytime = (Target.Y- Position.Y - 0.5F * grav.Y* time * time) / time;
-                tempV.Y = temp * ytime / Projectile.Speed;
+                var verticalSpeed = (Target.Y- Position.Y - 0.5F * grav.Y* time * time) / time;
+                tempV.Y = temp * verticalSpeed / Projectile.Speed;
             }
             Result.SetValue(tempV);
             Result.Normalize();
