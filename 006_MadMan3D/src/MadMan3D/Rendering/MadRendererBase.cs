@@ -652,7 +652,7 @@ Post : {7}
                     Index = DeviceManager.EffectManager.LoadEffect(Shader);
                 }
 
-                string CustomName = "_CE_" + Shader.ToString();
+                string CustomName = Mad3DCollection.ClonedObject + Shader.ToString();
 
                 for (int i = 0; i < Count; i++)
                 {
@@ -700,7 +700,7 @@ Post : {7}
                 if (Custom)
                 {
                     int Result = -1;
-                    String CustomName = "_CE_" + Shader.ToString();
+                    String CustomName = Mad3DCollection.ClonedObject + Shader.ToString();
                     if (!string.IsNullOrEmpty(ItemName))
                     {
                         CustomName += "_" + ItemName;

@@ -344,27 +344,27 @@ namespace MadMan3D.Rendering
             {
                 case RenderModes.Post:
                     {
-                        // Counts count / 48 as the number of instances for the debug counters, so
+                        // Counts count / MaxInstancedCount as the number of instances for the debug counters, so
                         // a count of 96 adds 2.
-                        debugRenderCount_post += count / 48;
+                        debugRenderCount_post += count / MaxInstancedCount;
                         StandardInstancedRender(Info, World, MaterialSet, count);
                     }
                     break;
                 case RenderModes.AlphaBlendedScene:
                     {
-                        debugRenderCount_alphablended += count / 48;
+                        debugRenderCount_alphablended += count / MaxInstancedCount;
                         StandardInstancedRender(Info, World, MaterialSet, count);
                     }
                     break;
                 case RenderModes.Scene:
                     {
-                        debugRenderCount_fulllighting += count / 48;
+                        debugRenderCount_fulllighting += count / MaxInstancedCount;
                         StandardInstancedRender(Info, World, MaterialSet, count);
                     }
                     break;
                 case RenderModes.Scene_Position:
                     {
-                        debugRenderCount_position += count / 48;
+                        debugRenderCount_position += count / MaxInstancedCount;
                         StandardInstancedRender(Info, World, MaterialSet, count);
                     }
                     break;
