@@ -507,7 +507,7 @@ namespace GameMainLoop
         {
             // Wraps the selection within the two entries. C# % keeps the sign, so stepping left
             // from Yes (0 + -1) gives -1, which the next check maps to No.
-            CurrentSelection = (MenuSelections)(((int)CurrentSelection + Direction) % 2);
+            CurrentSelection = (MenuSelections)(((int)CurrentSelection + Direction) % MaxSelection);
             if ((int)CurrentSelection < 0)
                 CurrentSelection = MenuSelections.No;
         }

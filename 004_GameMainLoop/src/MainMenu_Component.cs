@@ -280,7 +280,7 @@ namespace GameMainLoop {
 			// An undefined enum value's ToString equals its number, which is how the loop finds
 			// values past the last item. Going forward it wraps to 0. Going back it steps down.
 			// Buy (4) is skipped outside the trial version.
-			while (NewItem.ToString() == ((MenuItems)NewItem).ToString() || (NewItem == 4 && !DemoVersion)) {
+			while (NewItem.ToString() == ((MenuItems)NewItem).ToString() || (NewItem == (int)MenuItems.Buy && !DemoVersion)) {
 				if (Direction > 0)
 					NewItem = 0;
 				else

@@ -555,22 +555,21 @@ namespace GameMainLoop
                     throw new Exception("mini menu : bad mode olsihjo8");
             }
 
-            // These literal player indices pick whose volume marker is shown. They are separate
-            // from the RockAvatarTypes lookups used for RenderVolume further down, so they must be
-            // kept in step with those lookups by hand.
+            // Picks whose volume marker is shown, by the same RockAvatarTypes lookups that
+            // RenderVolume uses further down.
             switch (CurrentSelection)
             {
                 case MenuSelections.BassVolume:
-                    MainLoopComponent.Running_Players[2].VolumeMarkerVisible = true;
+                    MainLoopComponent.Running_Players[(int)GameObjectCollections.CharacterController.RockAvatarTypes.Bass].VolumeMarkerVisible = true;
                     break;
                 case MenuSelections.DrumsVolume:
-                    MainLoopComponent.Running_Players[1].VolumeMarkerVisible = true;
+                    MainLoopComponent.Running_Players[(int)GameObjectCollections.CharacterController.RockAvatarTypes.Drums].VolumeMarkerVisible = true;
                     break;
                 case MenuSelections.Guitar2Volume:
-                    MainLoopComponent.Running_Players[3].VolumeMarkerVisible = true;
+                    MainLoopComponent.Running_Players[(int)GameObjectCollections.CharacterController.RockAvatarTypes.GuitarAndBass2].VolumeMarkerVisible = true;
                     break;
                 case MenuSelections.GuitarVolume:
-                    MainLoopComponent.Running_Players[0].VolumeMarkerVisible = true;
+                    MainLoopComponent.Running_Players[(int)GameObjectCollections.CharacterController.RockAvatarTypes.Guitar].VolumeMarkerVisible = true;
                     break;
             }
 

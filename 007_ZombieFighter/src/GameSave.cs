@@ -33,7 +33,7 @@ namespace ZombieFighter
                 this.device = device;
                 if (device.IsConnected)
                 {
-                    StorageContainer container = device.OpenContainer("VeksAndSilenceSaveData");
+                    StorageContainer container = device.OpenContainer(ContainerName);
                     string filename = this.GetFilename(container);
                     if (File.Exists(filename))
                     {
@@ -71,7 +71,7 @@ namespace ZombieFighter
             {
                 try
                 {
-                    StorageContainer container = this.device.OpenContainer("VeksAndSilenceSaveData");
+                    StorageContainer container = this.device.OpenContainer(ContainerName);
                     string filename = this.GetFilename(container);
                     using (FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write))
                     {

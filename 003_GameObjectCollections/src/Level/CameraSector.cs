@@ -223,11 +223,11 @@ namespace GameObjectCollections.Level
                     tempV.SetValue(0, 0, 0);
             }
 
-            if (PositionLockAxis[0])
+            if (PositionLockAxis[(int)LockAxis.X])
                 tempV.X = 0;
-            if (PositionLockAxis[1])
+            if (PositionLockAxis[(int)LockAxis.Y])
                 tempV.Y = 0;
-            if (PositionLockAxis[2])
+            if (PositionLockAxis[(int)LockAxis.Z])
                 tempV.Z = 0;
 
             // A fixed camera gets no velocity, whatever the lock flags.
@@ -310,11 +310,11 @@ namespace GameObjectCollections.Level
 
             // Locked axes take the offset value as an absolute coordinate rather than following
             // the player.
-            if (PositionLockAxis[0])
+            if (PositionLockAxis[(int)LockAxis.X])
                 Destination.X = this.PositionOffset.X;
-            if (PositionLockAxis[1])
+            if (PositionLockAxis[(int)LockAxis.Y])
                 Destination.Y = this.PositionOffset.Y;
-            if (PositionLockAxis[2])
+            if (PositionLockAxis[(int)LockAxis.Z])
                 Destination.Z = this.PositionOffset.Z;
         }
 
@@ -335,11 +335,11 @@ namespace GameObjectCollections.Level
                     throw new NotImplementedException(CameraTargetMode.ToString());
             }
 
-            if (TargetLockAxis[0])
+            if (TargetLockAxis[(int)LockAxis.X])
                 Target.X = this.TargetOffset.X;
-            if (TargetLockAxis[1])
+            if (TargetLockAxis[(int)LockAxis.Y])
                 Target.Y = this.TargetOffset.Y;
-            if (TargetLockAxis[2])
+            if (TargetLockAxis[(int)LockAxis.Z])
                 Target.Z = this.TargetOffset.Z;
         }
     }

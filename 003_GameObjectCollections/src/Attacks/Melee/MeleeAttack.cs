@@ -73,7 +73,7 @@ namespace GameObjectCollections.Attacks.Melee
         public MeleeAttack( GameInstance GameInstance, Primitive AttackP )
             : base( GameInstance )
         {
-            NodeIndices[ 0 ] = AddObject( AttackUtilities.CreateAttackSphere( GameInstance, AttackP ) );
+            NodeIndices[ NodeIndex_AttackSphere ] = AddObject( AttackUtilities.CreateAttackSphere( GameInstance, AttackP ) );
             Init();
         }
 

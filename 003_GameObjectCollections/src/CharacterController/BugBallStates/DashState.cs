@@ -51,13 +51,13 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 			BugCharacter.Fart();
 			// Heavy gravity of -120 is applied while dashing; on exit it is set to a fixed -10
 			// rather than to any saved value.
-			tempV.SetValue(0, -120f, 0);
+			tempV.SetValue(0, InAirGravity, 0);
 			Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
 		}
 		public override void OnStateExit()
 		{
 			base.OnStateExit();
-			tempV.SetValue(0, -10f, 0);
+			tempV.SetValue(0, OnGroundGravity, 0);
 			Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
 		}
 		public override void Animate(float SecondsElapsed, Vector2Class AnalogStick_L, Vector2Class AnalogStick_R, float LTrigger, float RTrigger)

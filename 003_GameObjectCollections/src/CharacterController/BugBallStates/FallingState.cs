@@ -51,7 +51,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
             GoalVelocity.SetAs_Multiply(GoalVelocity, ref GoalMagnitude);
 
             // Same -120 gravity as walking, restored to -10 on exit.
-            tempV.SetValue(0f, -120.0f, 0f);
+            tempV.SetValue(0f, InAirGravity, 0f);
             ((RigidBody)((GamePhysicsEntity)Character.CharacterNode).PhysicsBody).SetGravityVector(tempV);
         }
 
@@ -59,7 +59,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         {
             base.OnStateExit();
 
-            tempV.SetValue(0f, -10.0f, 0f);
+            tempV.SetValue(0f, OnGroundGravity, 0f);
             ((RigidBody)((GamePhysicsEntity)Character.CharacterNode).PhysicsBody).SetGravityVector(tempV);
         }
 

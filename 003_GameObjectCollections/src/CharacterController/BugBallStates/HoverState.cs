@@ -36,7 +36,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         {
             // Gravity is set before base enter runs. Exit resets it to a fixed -10, not to the
             // earlier value.
-            tempV.SetValue(0, -120, 0);
+            tempV.SetValue(0, InAirGravity, 0);
             this.Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
 
             // Set on every enter, so any value assigned in SetInitialValues is overwritten here.
@@ -71,7 +71,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
             ((Bug)Character).EndHoverPM();
             ((Bug)Character).EndHoverVibrate();
 
-            tempV.SetValue(0, -10, 0);
+            tempV.SetValue(0, OnGroundGravity, 0);
             this.Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
 
 

@@ -48,7 +48,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
             BugCharacter.HoverLock = false;
 
             BugCharacter.JumpPM();
-            tempV.SetValue(0f, -120f, 0f);
+            tempV.SetValue(0f, InAirGravity, 0f);
             // Jump gravity is -120; OnStateExit restores -10 and the saved friction, so any exit
             // path must go through OnStateExit.
             Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
@@ -81,7 +81,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         public override void OnStateExit()
         {
             base.OnStateExit();
-            tempV.SetValue(0f, -10f, 0f);
+            tempV.SetValue(0f, OnGroundGravity, 0f);
             Character.CharacterNode.PhysicsBody.SetGravityVector(tempV);
             Character.CharacterNode.PhysicsBody.Friction = Friction;
         }

@@ -73,7 +73,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
             BugCharacter.Burp();
             // Heavier gravity while dashing, so the character stays near the ground during the
             // short push.
-            tempV.SetValue(0, -120, 0);
+            tempV.SetValue(0, InAirGravity, 0);
             ((RigidBody)Character.CharacterNode.PhysicsBody).SetGravityVector(tempV);
         }
 
@@ -81,7 +81,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
         {
             base.OnStateExit();
             // Gravity is set to -10 on every exit, whatever it was before entering.
-            tempV.SetValue(0, -10, 0);
+            tempV.SetValue(0, OnGroundGravity, 0);
 
             ((RigidBody)Character.CharacterNode.PhysicsBody).SetGravityVector(tempV);
         }

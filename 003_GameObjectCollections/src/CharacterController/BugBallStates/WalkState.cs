@@ -63,7 +63,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 
             // Gravity is raised to -120 while walking and restored to -10 on exit, keeping the
             // ball pressed to slopes; any state entered next sees -10 unless it sets its own.
-            tempV.SetValue(0f, -120.0f, 0f);
+            tempV.SetValue(0f, InAirGravity, 0f);
             ((RigidBody)((GamePhysicsEntity)Character.CharacterNode).PhysicsBody).SetGravityVector(tempV);
         }
 
@@ -74,7 +74,7 @@ namespace GameObjectCollections.CharacterController.BugBallStates
 
             BugCharacter.EndWalkPM();
 
-            tempV.SetValue(0f, -10.0f, 0f);
+            tempV.SetValue(0f, OnGroundGravity, 0f);
             ((RigidBody)((GamePhysicsEntity)Character.CharacterNode).PhysicsBody).SetGravityVector(tempV);
         }
 
