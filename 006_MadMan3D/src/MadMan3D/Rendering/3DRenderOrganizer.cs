@@ -342,7 +342,7 @@ namespace MadMan3D.Rendering
             int count = 1;
             // Example: 1280x720 gives TargetSize min(80, 45) = 45. s goes 4, 16, 64, so count is 3
             // and the chain is 64, 16, 4. Sizes at or below 64x64 give a single 4x4 level.
-            int TargetSize = (int)Math.Min(Size.Width / 16, Size.Height / 16);//really, we only need to downscale to 16 pixels
+            int TargetSize = Math.Min(Size.Width / 16, Size.Height / 16);//really, we only need to downscale to 16 pixels
             int s = 4;
             while (s < TargetSize)
             {

@@ -271,8 +271,8 @@ Post : {7}
             // The viewable world is clamped into [-1000, 1000] on each axis. Larger bounds are cut
             // down, and smaller ones are kept.
             float bck = 1000.0f;
-            ViewableWorldMin.SetValue((float)Math.Max(NewViewableWorldMin.X, -bck), (float)Math.Max(NewViewableWorldMin.Y, -bck), (float)Math.Max(NewViewableWorldMin.Z, -bck));
-            ViewableWorldMax.SetValue((float)Math.Min(NewViewableWorldMax.X, bck), (float)Math.Min(NewViewableWorldMax.Y, bck), (float)Math.Min(NewViewableWorldMax.Z, bck));
+            ViewableWorldMin.SetValue(Math.Max(NewViewableWorldMin.X, -bck), Math.Max(NewViewableWorldMin.Y, -bck), Math.Max(NewViewableWorldMin.Z, -bck));
+            ViewableWorldMax.SetValue(Math.Min(NewViewableWorldMax.X, bck), Math.Min(NewViewableWorldMax.Y, bck), Math.Min(NewViewableWorldMax.Z, bck));
         }
 
         public MeshData GetMeshData(string MeshName)

@@ -147,7 +147,7 @@ namespace MadMan3D.Rendering
             // snapping. The factor starts at 1 when no time has passed and reaches 0 once
             // SecondsElapsed is 2/3 s or more; Math.Max keeps it from going negative. At 0.2 s it
             // is 1 - 0.3 = 0.7.
-            float lerpFactor = (float)Math.Max(0, 1.0f - 1.5f * SecondsElapsed);
+            float lerpFactor = Math.Max(0, 1.0f - 1.5f * SecondsElapsed);
             AmbientLightColor.SetAs_Lerp(AmbientLightColor, AmbientLightColor_Last, lerpFactor);
             LightColor.SetAs_Lerp(LightColor, LightColor_Last, lerpFactor);
 

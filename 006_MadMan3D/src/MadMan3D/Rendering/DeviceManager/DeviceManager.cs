@@ -134,7 +134,7 @@ namespace MadMan3D.Rendering.DeviceManager
                 // orientation. 1280x720 gives 1.777, and 720x1280 gives the same. Both sides are
                 // raised to a minimum of 1 first, so a zero-sized back buffer yields 1 instead of
                 // a division by zero.
-                return (float)(Math.Max(width, height)/Math.Min(width, height));
+                return (Math.Max(width, height)/Math.Min(width, height));
             }
         }
 
