@@ -177,7 +177,7 @@ Result=Results.None;
 GCUtilities.UnPauseScene(GameInstance);
 
 // Requires the "Pyro" grouping to exist with at least one light name, otherwise the lookup throws.
-PyroLight=GameInstance.Scene[(string)LightGroupings[PyroLights].LightNames[0]];
+PyroLight=GameInstance.Scene[LightGroupings[PyroLights].LightNames[0]];
 
 
 for(int f=0; f<MiniMenuActive.Length; f++) {

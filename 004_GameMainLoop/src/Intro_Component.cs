@@ -236,7 +236,7 @@ namespace GameMainLoop
             // Sorts the level's camera spots into lists. Exact names are matched first. Any other
             // name goes to a list by prefix, in the order shown. A name that matches nothing is
             // ignored.
-            for (int ii = 0; ii < (int)GameLevel.CameraSpots.Count; ii++)
+            for (int ii = 0; ii < GameLevel.CameraSpots.Count; ii++)
             {
                 bool CameraSpotEnumExists = true;
                 switch (GameLevel.CameraSpots[ii].Name)

@@ -766,7 +766,7 @@ namespace ZombieFighter
 				// resolution. Multiplying first keeps sub-second precision from being lost to
 				// integer division.
 				long SWTimeStamp = (1000 * System.Diagnostics.Stopwatch.GetTimestamp() / System.Diagnostics.Stopwatch.Frequency);
-				return ((double)(SWTimeStamp / 1000.0));
+				return (SWTimeStamp / 1000.0);
 			}
 			set
 			{

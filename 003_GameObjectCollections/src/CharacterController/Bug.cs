@@ -449,7 +449,7 @@ namespace GameObjectCollections.CharacterController
                 if (controllerIndex != value)
                 {
                     controllerIndex = value;
-                    InitShakesAndVibes((int)controllerIndex);
+                    InitShakesAndVibes(controllerIndex);
                 }
             }
         }

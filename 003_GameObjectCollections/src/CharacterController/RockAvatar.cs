@@ -113,7 +113,7 @@ namespace GameObjectCollections.CharacterController
             // Registration happens before the progressions are built in InitLoopingSounds, so
             // OnLoop must not run until Init has returned.
             AvatarLoopMachine.Instance.RegisterForLoop(OnLoop, ResetLoop);
-            HeadConnection = CharacterNode.GetConnection("Head") as ConnectionSphere;
+            HeadConnection = CharacterNode.GetConnection("Head");
 	    
             if (EnterAnimation.IsValid(GameInstance))
                 CharacterNode.LoadAnimationIntoMemory(EnterAnimation.Animation);
@@ -240,8 +240,8 @@ namespace GameObjectCollections.CharacterController
             if (PlayEnabled && !HasActivePlayer)
                 AnimateAnimations(SecondsElapsed, IdleAnimations_HighIntensity, 1.0f);
             else if (PlayEnabled && PlayFrequency > 0.2f)
-                AnimateAnimations(SecondsElapsed, IdleAnimations_HighIntensity, (float)SecondsElapsed);
-            else AnimateAnimations(SecondsElapsed, IdleAnimations_LowIntensity, (float)SecondsElapsed);
+                AnimateAnimations(SecondsElapsed, IdleAnimations_HighIntensity, SecondsElapsed);
+            else AnimateAnimations(SecondsElapsed, IdleAnimations_LowIntensity, SecondsElapsed);
         }
 
         protected void AnimateAnimations(float SecondsElapsed, List<AnimationInfo> IdleAnimations, float prob)
@@ -478,10 +478,10 @@ namespace GameObjectCollections.CharacterController
             AnimateAnimations(SecondsElapsed);
             
             if (SwitchExpressionTimer > 0)
-                SwitchExpressionTimer -= (float)SecondsElapsed;
+                SwitchExpressionTimer -= SecondsElapsed;
             if (ResetExpressionTimer > 0)
             {
-                ResetExpressionTimer -= (float)SecondsElapsed;
+                ResetExpressionTimer -= SecondsElapsed;
                 if (ResetExpressionTimer <= 0)
                 {
                     SwitchExpressionTimer = 0;

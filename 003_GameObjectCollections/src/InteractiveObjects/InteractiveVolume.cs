@@ -194,7 +194,7 @@ namespace GameObjectCollections.InteractiveObjects
         /// </summary>
         public InteractiveVolume FindPairedWarp()
         {
-            ComplexCollection parentCollection = (ComplexCollection)(object)this.ParentObject;
+            ComplexCollection parentCollection = (ComplexCollection)this.ParentObject;
             for (int x = 0; x < parentCollection.CollectionNodes.Length; x++)
                 if (parentCollection.CollectionNodes[x] is InteractiveVolume)
                 {

@@ -198,16 +198,16 @@ namespace GameObjectCollections.CharacterController.BugBallStates
             BugCharacter.CharacterNode.LoadAnimationIntoMemory(IdleAni.Animation);
 
             SpikeSounds = new GameObjects.SoundWrapper[] {
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_1", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_2", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_3", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_4", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_5", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_6", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_7", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_8", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_9", "Bugs")),
-                new GameObjects.SoundWrapper((GameObjects.GameInstance)GameInstance, new EntityNameStruct("bug_spike_10", "Bugs"))
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_1", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_2", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_3", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_4", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_5", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_6", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_7", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_8", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_9", "Bugs")),
+                new GameObjects.SoundWrapper(GameInstance, new EntityNameStruct("bug_spike_10", "Bugs"))
             };
         }
 
