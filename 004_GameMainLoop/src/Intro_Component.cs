@@ -91,8 +91,7 @@ namespace GameMainLoop
         /// </summary>
         private void LoadPlayerThread()
         {
-            Thread CurrentThread = Thread.CurrentThread;
-            CurrentThread.SetProcessorAffinity(new int[] { 5 });
+            Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
             Thread.CurrentThread.Priority = ThreadPriority.Highest;
 
             // Loading does not start until Render has set CurrentVideo to -1 after the last video.

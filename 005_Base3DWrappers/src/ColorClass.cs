@@ -154,14 +154,12 @@ namespace Base3DWrappers
 
         public static ColorClass CreateAs_White()
         {
-            ColorClass N = new ColorClass(255, 255, 255, 255);
-            return N;
+            return new ColorClass(255, 255, 255, 255);
         }
 
         public static ColorClass CreateAs_Black()
         {
-            ColorClass N = new ColorClass(255, 0, 0, 0);
-            return N;
+            return new ColorClass(255, 0, 0, 0);
         }
 
 

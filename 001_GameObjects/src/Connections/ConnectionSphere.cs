@@ -63,8 +63,7 @@ namespace GameObjects.Connections
             SerialUtilities.ReadMatrix(breader, Rotation);
             Vector3Class Position = Vector3Class.Create();
             SerialUtilities.ReadVector3(breader, Position);
-            ConnectionSphere cprim = new ConnectionSphere(breader, ParentNode, Rotation, Position);
-            return cprim;
+            return new ConnectionSphere(breader, ParentNode, Rotation, Position);
         }
 
         MatrixClass tempM = MatrixClass.CreateFromIdentity();

@@ -139,8 +139,7 @@ namespace GameObjectCollections.Level.LoadingScreens
                 return -1;
             }
             // This is the remainder of the 1/60 s frame. It is negative when a frame is overdue.
-            float sleeptime = LoadingRenderFrameRate - RenderElapsedTime;
-            return sleeptime;
+            return LoadingRenderFrameRate - RenderElapsedTime;
         }
 
         public void Render()

@@ -293,9 +293,8 @@ namespace MadMan3D.Rendering.DeviceManager
         /// </summary>
         public virtual string GetFileName(ref string ObjectName)
         {
-            string FileName = string.Format("{0}{3}{1}.{2}",
+            return string.Format("{0}{3}{1}.{2}",
                                 LocalContentDirectory, ObjectName, FileExtension, Path.DirectorySeparatorChar);
-            return FileName;
         }
 
         public virtual List<string> GetExistingObjects()

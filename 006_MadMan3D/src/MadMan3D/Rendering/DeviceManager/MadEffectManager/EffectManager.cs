@@ -99,8 +99,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadEffectManager
             if (_device == null)
                 throw new DeviceLostException();
 
-            MadEffect x3d = new MadEffect(name, ReadEffect(effect_file));
-            return InsertObject(x3d);
+            return InsertObject(new MadEffect(name, ReadEffect(effect_file)));
         }
 
         private Effect ReadEffect(string effect_file)

@@ -36,8 +36,7 @@ namespace MadMan3D.Rendering.DeviceManager.MadRTSManager
 
             DepthStencilBuffer DepthSurface = new DepthStencilBuffer(_device, width, height, d_format);
             MadRTS rts = new MadRTS(name, RenderToSurface, DepthSurface);
-            int index = base.InsertObject(rts);
-            return index;
+            return base.InsertObject(rts);
         }
 
     }

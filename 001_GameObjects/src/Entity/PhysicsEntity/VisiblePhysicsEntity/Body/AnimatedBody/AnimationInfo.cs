@@ -37,8 +37,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         {
             get
             {
-                AnimationInfo AI = new AnimationInfo();
-                return AI;
+                return new AnimationInfo();
             }
         }
 

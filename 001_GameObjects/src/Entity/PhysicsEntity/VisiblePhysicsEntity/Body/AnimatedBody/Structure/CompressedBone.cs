@@ -97,20 +97,17 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.AnimatedBod
         /// </summary>
         public Single GetStartTime(Int32 Index)
         {
-            Single ReturnValue = System.BitConverter.ToSingle(ByteData, (Index * 4));
-            return ReturnValue;
+            return System.BitConverter.ToSingle(ByteData, (Index * 4));
         }
 
         public Single GetEndTime(Int32 Index)
         {
-            Single ReturnValue = System.BitConverter.ToSingle(ByteData, (Index * 4) + EndTimesOffset);
-            return ReturnValue;
+            return System.BitConverter.ToSingle(ByteData, (Index * 4) + EndTimesOffset);
         }
 
         public Single GetData(Int32 Index)
         {
-            Single ReturnValue = System.BitConverter.ToSingle(ByteData, (Index * 4) + DataOffset);
-            return ReturnValue;
+            return System.BitConverter.ToSingle(ByteData, (Index * 4) + DataOffset);
         }
     }
 }
