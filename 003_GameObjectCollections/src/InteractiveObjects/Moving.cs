@@ -169,8 +169,7 @@ namespace GameObjectCollections.InteractiveObjects
 
                     // Average speed for each leg, e.g. a travel of 6 over 3 seconds gives 2 units
                     // per second.
-                    float travel; Vector3Class.Dot(MoveDirection, MoveDirection, out travel);
-                    travel = (float)Math.Sqrt(travel) * MoveMagnitude;
+                    float travel; Vector3Class.Distance(InitialPosition, FinalPosition, out travel);
                     MoveToVelocity = travel / MoveToTime;
                     MoveBackVelocity = travel / MoveBackTime;
 
