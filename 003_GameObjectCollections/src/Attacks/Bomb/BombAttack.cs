@@ -107,7 +107,6 @@ namespace GameObjectCollections.Attacks.Bomb
 
         private EventTimer.EventTimerElapsedDelegateF OnLightsOffDel;
         private EventTimer.EventTimerElapsedDelegateF OnBlastEndDel;
-        private EventTimer.EventTimerElapsedDelegateF OnBlastBeginDel;
 
         #endregion
 
@@ -144,7 +143,6 @@ namespace GameObjectCollections.Attacks.Bomb
             // The handlers are stored once in fields, so the blast and light timer registrations
             // reuse the same delegate instances.
             OnBlastEndDel = OnBlastEnd;
-            OnBlastBeginDel = OnBlastBegin;
             OnLightsOffDel = OnLightsOff;
 
         }
