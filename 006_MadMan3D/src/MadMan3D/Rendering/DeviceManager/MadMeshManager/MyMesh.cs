@@ -31,18 +31,8 @@ namespace MadMan3D.Rendering.DeviceManager.MadMeshManager
             VertexCount = numVertices;
             FaceCount = numFaces;
             Stride = vertexStride;
-            VertexDeclaration = null;
             // Creation is attempted once; a format the device rejects throws to the caller.
-            while (VertexDeclaration == null)
-                try
-                {
-                    VertexDeclaration = new VertexDeclaration(vertexStride, VerticeFormat);
-                }
-                catch (Exception)
-                {
-                    VertexDeclaration = null;
-                    throw;
-                }
+            VertexDeclaration = new VertexDeclaration(vertexStride, VerticeFormat);
 
             // Sized from the whole Vertices array, not from VerticesLength, so only part of the
             // buffer may receive data.
