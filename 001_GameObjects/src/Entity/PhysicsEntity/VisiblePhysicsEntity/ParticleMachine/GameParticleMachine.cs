@@ -149,9 +149,13 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.ParticleMachine
         protected GameParticleMachine(GameParticleMachine BaseBody)
             : base(BaseBody)
         {
-            // Shares the emitter array with the source rather than copying it, so disposing either
-            // instance disposes the shared emitters.
-            Machines = BaseBody.Machines;
+            // The copy builds its own emitters from the source's settings, so each instance
+            // animates, draws and disposes only its own.
+            Machines = new MadMan3D.Definitions.MadParticles.ParticleMachine[BaseBody.Machines.Length];
+            for (int i = 0; i < Machines.Length; i++)
+            {
+                Machines[i] = new MadMan3D.Definitions.MadParticles.ParticleMachine(ItemName.GetString() + i, GameInstance.RenderController, BaseBody.Machines[i].Settings);
+            }
             Init();
         }
 
