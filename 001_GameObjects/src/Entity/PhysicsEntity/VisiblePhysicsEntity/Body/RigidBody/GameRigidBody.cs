@@ -22,7 +22,7 @@ namespace GameObjects.Entity.PhysicsEntity.VisiblePhysicsEntity.Body.RigidBody
         protected GameRigidBody(GameRigidBody BaseBody)
             : base(BaseBody)
         {
-            Shader = BaseBody.Shader;
+            Shader = new ShaderInfo(BaseBody.Shader, true, GameInstance.RenderController);
             UseConstantRotation = BaseBody.UseConstantRotation;
             ConstantRotationSpeed = BaseBody.ConstantRotationSpeed;
             ConstantRotationAxis = BaseBody.ConstantRotationAxis;
